@@ -1,0 +1,24 @@
+using System;
+using System.Threading;
+
+namespace BridaRio.Client;
+
+/// <summary>
+/// One deadline per logical API operation, linked to the caller's token so
+/// that a caller's cancellation always wins.
+/// </summary>
+internal static class RequestDeadline
+{
+    internal static CancellationTokenSource Start(int timeoutSeconds, CancellationToken caller)
+    {
+        // Linking makes either the caller's token or the timeout cancel the operation; an
+        // uncancellable caller needs only a plain source.
+        var source = caller.CanBeCanceled
+            ? CancellationTokenSource.CreateLinkedTokenSource(caller)
+            : new CancellationTokenSource();
+        // The timeout covers every attempt and backoff delay of the operation, not each request
+        // separately.
+        source.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
+        return source;
+    }
+}

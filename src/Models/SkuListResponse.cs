@@ -1,0 +1,37 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace BridaRio.Models
+{
+    /// CALREZO v3 SKU listing response
+    /// Strongly-typed response that wraps SKU listing with pagination and meta information
+    public sealed class SkuListResponse
+    {
+        /// <summary>
+        /// The list is exposed only as IReadOnlyList, so callers cannot add or remove items through
+        /// Data.
+        /// </summary>
+        private readonly List<SkuResponse> _data;
+
+        /// List of SKUs in the response
+        public IReadOnlyList<SkuResponse> Data => _data;
+
+        /// Current page number (1-based)
+        public int Page { get; private set; }
+
+        /// Number of items per page
+        public int Limit { get; private set; }
+
+        /// Number of items in the current page
+        public int Count { get; private set; }
+
+        /// Total number of items available
+        public int TotalCount { get; private set; }
+
+        /// Whether there is a next page available
+        public bool HasNext { get; private set; }
+
+        /// Meta information about the response
+        public Dictionary<string, object> Meta { get; private set; }
+    }
+}
