@@ -267,7 +267,7 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
 
         _heroImageFile = heroImage;
         _useMultipart = true;
-        _modifiedFields.Add(nameof(BranchRequest.HeroImage));
+        _modifiedFields.Add(nameof(BranchMultipartRequest.HeroImage));
 
         if (_autoDisposeFiles)
         {
@@ -289,7 +289,7 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
 
         _bannerImageFile = bannerImage;
         _useMultipart = true;
-        _modifiedFields.Add(nameof(BranchRequest.BannerImage));
+        _modifiedFields.Add(nameof(BranchMultipartRequest.BannerImage));
 
         if (_autoDisposeFiles)
         {
@@ -325,7 +325,7 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
 
         _useMultipart = true;
         _replaceAllPhotos = true;
-        _modifiedFields.Add(nameof(BranchRequest.Photos));
+        _modifiedFields.Add(nameof(BranchMultipartRequest.Photos));
 
         return this;
     }

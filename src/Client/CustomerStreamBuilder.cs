@@ -7,7 +7,6 @@ using BridaRio.Exceptions;
 using BridaRio.Logging;
 using BridaRio.Models;
 using BridaRio.Services;
-using BridaRio.Validation;
 
 namespace BridaRio.Client
 {

@@ -2,14 +2,10 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using BridaRio.Constants;
 using BridaRio.Exceptions;
-using BridaRio.Infrastructure;
-using BridaRio.Internal;
 using BridaRio.Logging;
 using BridaRio.Models;
 using BridaRio.Services;
-using BridaRio.Validation;
 using Newtonsoft.Json;
 
 namespace BridaRio.Client

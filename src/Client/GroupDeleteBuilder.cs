@@ -2,13 +2,9 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using BridaRio.Constants;
 using BridaRio.Exceptions;
-using BridaRio.Infrastructure;
-using BridaRio.Internal;
 using BridaRio.Logging;
 using BridaRio.Services;
-using BridaRio.Validation;
 using Newtonsoft.Json;
 
 namespace BridaRio.Client

@@ -15,7 +15,14 @@ public interface ICalrezoLogger
     /// <summary>
     /// Scope state must be a reference type, and disposing the returned handle ends the scope.
     /// </summary>
-    IDisposable BeginScope<TState>(TState state) where TState : class;
+    IDisposable? BeginScope<TState>(TState state) where TState : class;
+}
+
+/// <summary>
+/// A logger whose category is the name of <typeparamref name="T"/>.
+/// </summary>
+public interface ICalrezoLogger<out T> : ICalrezoLogger
+{
 }
 
 public interface ICalrezoLoggerProvider : IDisposable
@@ -25,7 +32,7 @@ public interface ICalrezoLoggerProvider : IDisposable
     /// The in modifier passes the entry by read-only reference, so the callee cannot reassign it.
     /// </summary>
     void Log<TState>(in LogEntry<TState> entry);
-    IDisposable CreateScope<TState>(TState state) where TState : class;
+    IDisposable? CreateScope<TState>(TState state) where TState : class;
 }
 
 /// <summary>

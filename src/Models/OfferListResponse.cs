@@ -6,7 +6,7 @@ namespace BridaRio.Models;
 /// <summary>
 /// Any field missing from the response stays 0 or false.
 /// </summary>
-public sealed class OfferPaginationMeta
+public sealed class PaginationMeta
 {
     [JsonProperty("page")]
     public int Page { get; set; }
@@ -33,5 +33,5 @@ public sealed class OfferListResponse
     public List<OfferResponse> Offers { get; set; } = new();
 
     [JsonProperty("pagination")]
-    public OfferPaginationMeta Pagination { get; set; } = new();
+    public PaginationMeta Pagination { get; set; } = new();
 }

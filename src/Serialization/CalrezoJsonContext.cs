@@ -512,11 +512,6 @@ namespace BridaRio.Serialization
                 // Brand models
                 typeof(Models.BrandRequest),
                 typeof(Models.BrandResponse),
-                typeof(Models.BrandListResponse),
-                // Category models
-                typeof(Models.CategoryRequest),
-                typeof(Models.CategoryResponse),
-                typeof(Models.CategoryListResponse),
                 // Generic (category alias) models
                 typeof(Models.GenericRequest),
                 typeof(Models.GenericResponse),
@@ -541,8 +536,8 @@ namespace BridaRio.Serialization
                 typeof(Models.ProductResponse),
                 typeof(Models.ProductListRequest),
                 typeof(Models.ProductListResponse),
-                typeof(Services.ProductCreateResponse),
-                typeof(Services.ProductUpdateResponse),
+                typeof(Models.ProductCreateResponse),
+                typeof(Models.ProductUpdateResponse),
                 // Branch models
                 typeof(Models.BranchRequest),
                 typeof(Models.BranchResponse),
@@ -553,8 +548,8 @@ namespace BridaRio.Serialization
                 // SKU models
                 typeof(Models.SkuRequest),
                 typeof(Models.SkuResponse),
-                typeof(Services.SkuListRequest),
-                typeof(Services.SkuListResponse),
+                typeof(Models.SkuListRequest),
+                typeof(Models.SkuListResponse),
                 typeof(Models.SkuStockUpdateRequest),
                 typeof(Models.SkuCreateResponse),
                 typeof(Models.SkuUpdateResponse),
@@ -563,8 +558,6 @@ namespace BridaRio.Serialization
                 typeof(Models.SystemHealthResponse),
                 typeof(Models.SystemHealthDetails),
                 // Generic models
-                typeof(Models.ErrorResponse),
-                typeof(Models.ValidationErrorDetail),
                 typeof(Models.Location),
                 typeof(Models.PaginationMeta),
                 typeof(Models.DaySchedule),

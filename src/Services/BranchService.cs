@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using BridaRio.Client;
 using BridaRio.Converters;
 using BridaRio.Exceptions;
-using BridaRio.Interfaces;
 using BridaRio.Logging;
 using BridaRio.Models;
 using Newtonsoft.Json;
@@ -571,7 +570,7 @@ namespace BridaRio.Services
             // allowed.
             if (stream.Length > MaxFileSize)
             {
-                throw new CalrezoValidationException($"File {file.FileName} exceeds maximum size of {MaxConcurrentOperations}MB", null);
+                throw new CalrezoValidationException($"File {file.FileName} exceeds maximum size of {MaxFileSize / (1024 * 1024)}MB");
             }
 
             // The stream is read in 80 KB chunks. Once handed to StreamContent, the stream is
@@ -657,7 +656,7 @@ namespace BridaRio.Services
                 errors.Add($"Cannot upload more than {MaxPhotos} photos");
 
             if (errors.Count > 0)
-                throw new CalrezoValidationException($"Branch validation failed: {string.Join("; ", errors)}", null);
+                throw new CalrezoValidationException($"Branch validation failed: {string.Join("; ", errors)}");
         }
 
         private static void ValidateIvId(string ivId)
@@ -710,7 +709,7 @@ namespace BridaRio.Services
                 errors.Add("Radius must be between 0 and 100 km");
 
             if (errors.Count > 0)
-                throw new CalrezoValidationException($"List request validation failed: {string.Join("; ", errors)}", null);
+                throw new CalrezoValidationException($"List request validation failed: {string.Join("; ", errors)}");
         }
 
         /// <summary>

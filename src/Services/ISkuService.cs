@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using BridaRio.Http;
 using BridaRio.Models;
 
 namespace BridaRio.Services

@@ -325,8 +325,8 @@ namespace BridaRio.Services
                 results.AddRange(response.Data);
 
                 // Paging continues until the server reports no next page. The loop has no page
-                // cap, so the number of calls depends entirely on the server's HasNextPage.
-                if (!response.Meta.HasNextPage)
+                // cap, so the number of calls depends entirely on the server's HasNext.
+                if (!response.HasNext)
                     break;
 
                 currentRequest.Page++;

@@ -270,6 +270,37 @@ namespace BridaRio.Services
         }
 
         /// <summary>
+        /// Lists all SKUs, paging until the server reports no next page.
+        /// </summary>
+        public async Task<IEnumerable<SkuResponse>> ListAllAsync(
+            SkuListRequest request = null,
+            CancellationToken cancellationToken = default)
+        {
+            var results = new List<SkuResponse>();
+            // The caller's request is copied so that advancing Page never changes it.
+            var currentRequest = new SkuListRequest
+            {
+                Page = 1,
+                Limit = request?.Limit ?? 50,
+                BranchId = request?.BranchId,
+                ProductId = request?.ProductId,
+                Available = request?.Available,
+                LowStock = request?.LowStock
+            };
+
+            while (true)
+            {
+                var response = await ListAsync(currentRequest, cancellationToken).ConfigureAwait(false);
+                results.AddRange(response.Data);
+                if (!response.HasNext)
+                    break;
+                currentRequest.Page++;
+            }
+
+            return results;
+        }
+
+        /// <summary>
         /// Updates a SKU with full data.
         /// </summary>
         /// <param name="ivId">The SKU IV ID.</param>
