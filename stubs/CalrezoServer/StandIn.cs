@@ -15,6 +15,20 @@ public sealed partial class Store
     public readonly ConcurrentDictionary<string, JsonObject> Jobs = new();
     public readonly ConcurrentDictionary<string, long> RequestCounts = new();
     public readonly object Gate = new();
+
+    // Shared resource stores, so that one resource's routes can read another's records.
+    /// <summary>Products by iv_id.</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Products = new();
+    /// <summary>Branches by iv_id.</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Branches = new();
+    /// <summary>SKUs by iv_id + "|" + branch_iv_id.</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Skus = new();
+    /// <summary>Customers by id (a GUID).</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Customers = new();
+    /// <summary>Offers by id.</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Offers = new();
+    /// <summary>Orders by id.</summary>
+    public readonly ConcurrentDictionary<string, JsonObject> Orders = new();
 }
 
 public static partial class StandIn
@@ -56,8 +70,28 @@ public static partial class StandIn
             await next(context);
         });
         MapCore(app, store);
+        MapProducts(app, store);
+        MapCustomers(app, store);
+        MapBranches(app, store);
+        MapSkus(app, store);
+        MapOffers(app, store);
+        MapIntegrations(app, store);
+        MapRawRoutes(app, store);
+        MapCatalog(app, store);
+        MapOrders(app, store);
         return app;
     }
+
+    // Each resource's routes live in a file of their own that implements one of these.
+    static partial void MapProducts(WebApplication app, Store store);
+    static partial void MapCustomers(WebApplication app, Store store);
+    static partial void MapBranches(WebApplication app, Store store);
+    static partial void MapSkus(WebApplication app, Store store);
+    static partial void MapOffers(WebApplication app, Store store);
+    static partial void MapIntegrations(WebApplication app, Store store);
+    static partial void MapRawRoutes(WebApplication app, Store store);
+    static partial void MapCatalog(WebApplication app, Store store);
+    static partial void MapOrders(WebApplication app, Store store);
 
     private static bool IsOpen(string path) =>
         path is "/api/v1/ping" or "/api/v1/health" or "/api/v1/auth/login";
