@@ -32,5 +32,11 @@ public sealed class ClientTests(StandInFixture server)
         var error = await Assert.ThrowsAsync<CalrezoInitializationException>(() =>
             CalrezoClient.CreateClientAsync(b => b.WithBaseUrl(server.BaseUrl), "not-a-jwt"));
         Assert.IsType<CalrezoAuthenticationException>(error.InnerException);
+
+        var handler = new FaultHandler((r, call) => null);
+        var client = CalrezoClient.Create(server.Configuration(), new HttpClient(handler));
+        await Assert.ThrowsAsync<CalrezoInitializationException>(() => client.WithAuthenticationAsync(" "));
+        await Assert.ThrowsAsync<CalrezoAuthenticationException>(() => client.GetUnderlyingClient().Health.GetTelemetryAsync());
+        Assert.Equal(1, handler.Calls);
     }
 }
