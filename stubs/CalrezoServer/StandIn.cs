@@ -70,6 +70,7 @@ public static partial class StandIn
             await next(context);
         });
         MapCore(app, store);
+        MapAuth(app, store);
         MapProducts(app, store);
         MapCustomers(app, store);
         MapBranches(app, store);
@@ -94,11 +95,11 @@ public static partial class StandIn
     static partial void MapOrders(WebApplication app, Store store);
 
     private static bool IsOpen(string path) =>
-        path is "/api/v1/ping" or "/api/v1/health" or "/api/v1/auth/login";
+        path is "/api/v1/ping" or "/api/v1/health" or "/api/v1/auth/login" or "/api/v1/auth/refresh";
 
     private static bool IsAsync(HttpRequest request) =>
         request.Headers["Prefer"].ToString().Contains("respond-async", StringComparison.OrdinalIgnoreCase) ||
-        request.Query["async"] == "true";
+        request.Query["async"] == "true" || request.Path == "/api/v1/auth/resilient/generate";
 
     public static string? TokenOf(HttpContext context)
     {
@@ -203,18 +204,7 @@ public static partial class StandIn
         {
             var body = await ReadObject(context.Request);
             var jwt = body?["token"]?.GetValue<string>() ?? TokenOf(context);
-            if (!IsWellFormedJwt(jwt))
-                return Error(401, "Invalid token: a JWT is expected");
-            var access = NewToken();
-            var refresh = NewToken();
-            store.AccessTokens[access] = refresh;
-            return Results.Json(new JsonObject
-            {
-                ["access_token"] = access,
-                ["refresh_token"] = refresh,
-                ["token_type"] = "Bearer",
-                ["expires_in"] = 3600
-            });
+            return IsWellFormedJwt(jwt) ? Results.Json(IssueTokens(store)) : Error(401, "Invalid token: a JWT is expected");
         });
 
         app.MapGet("/api/v1/health", () => Results.Json(new JsonObject
