@@ -402,9 +402,9 @@ public sealed class SkuUpdateBuilder : BuilderBase<SkuUpdateBuilder, SkuResponse
     {
         var request = new SkuRequest
         {
+            // Branch and product ids keep the constructor's empty values (their setters refuse
+            // blanks); the path and query name the SKU.
             IvId = _ivId,
-            BranchIvId = _branchId ?? string.Empty,
-            ProductIvId = string.Empty, // Not needed for updates
             CategoryId = _categoryId,
             Barcode = _barcode,
             Gtin = _gtin,
