@@ -304,7 +304,7 @@ internal sealed class EnhancedErrorParser : IErrorParser
         }
 
         // Add request ID for support
-        if (!string.IsNullOrEmpty(errorInfo.RequestId)) message.AppendLine("Request ID: " + errorInfo.RequestId);
+        if (!string.IsNullOrEmpty(errorInfo.RequestId)) message.AppendLine((errorInfo.ValidationErrors.Count > 0 ? "" : Environment.NewLine) + "Request ID: " + errorInfo.RequestId);
 
         return message.ToString();
     }

@@ -201,6 +201,8 @@ namespace BridaRio.Client
 
                 // Calculate price after VAT
                 AveragePriceAfterVat = price * (1 + VatValue.Value);
+                // vat_value is sent as a percentage (15), like the request model reads it.
+                VatValue *= 100;
             }
 
             return this;
