@@ -500,7 +500,7 @@ namespace BridaRio.Client
                     "English name is required")
                 .Validate(() => Task.FromResult(!string.IsNullOrWhiteSpace(_nameAr)),
                     "Arabic name is required")
-                .Validate(() => Task.FromResult(_location != null && _location.Lat != 0 && _location.Lon != 0),
+                .Validate(() => Task.FromResult(_location != null && (_location.Lat != 0 || _location.Lon != 0)),
                     "Valid location is required");
         }
 

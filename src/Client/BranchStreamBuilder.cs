@@ -23,7 +23,7 @@ public sealed class BranchStreamBuilder
     private readonly ErrorHandler _errorHandler;
     private readonly ICalrezoLogger? _logger;
     private readonly IResiliencePolicy _resiliencePolicy;
-    private readonly BranchListRequest _request = new();
+    private readonly BranchListRequest _request = new() { Limit = 50 }; // Default page size
     private readonly List<Func<BranchResponse, bool>> _filters = [];
     private readonly List<Func<BranchResponse, Task>> _processors = [];
     private readonly List<Func<BranchResponse, BranchResponse>> _transformers = [];
@@ -243,11 +243,7 @@ public sealed class BranchStreamBuilder
     /// </summary>
     public IEnumerable<BranchResponse> StreamAsync(CancellationToken cancellationToken = default)
     {
-        var request = new BranchListRequest
-        {
-            Page = 1,
-            Limit = 50 // Default page size
-        };
+        var request = _request;
 
         // Apply query configuration if provided
         if (_queryConfiguration != null)
