@@ -69,10 +69,10 @@ public sealed class CalrezoDateTimeConverter : DateTimeConverterBase
                     : DateTime.SpecifyKind(directDateTime, DateTimeKind.Utc);
             }
 
-            // Convert other date formats to DateTime
+            // Convert other date formats to DateTime; a DateTimeOffset gives its UTC time
             try
             {
-                dateValue = Convert.ToDateTime(reader.Value, InvariantCulture);
+                dateValue = dateValue is DateTimeOffset offset ? offset.UtcDateTime : Convert.ToDateTime(reader.Value, InvariantCulture);
             }
             catch (Exception ex)
             {

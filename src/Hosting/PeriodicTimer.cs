@@ -77,7 +77,8 @@ public sealed class PeriodicTimer : IDisposable
             await _semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
             // Clearing the flag after the wait lets the next timer callback release again.
             Interlocked.Exchange(ref _pendingReleases, 0);
-            return true;
+            // Dispose releases a waiter that would otherwise wait forever; it gets false.
+            return !_disposed;
         }
         catch (OperationCanceledException)
         {
@@ -113,6 +114,8 @@ public sealed class PeriodicTimer : IDisposable
 
         try
         {
+            // SemaphoreSlim.Dispose does not wake a pending WaitAsync, so a waiter is released first.
+            if (_semaphore?.CurrentCount == 0) _semaphore.Release();
             _semaphore?.Dispose();
         }
         catch (ObjectDisposedException)
