@@ -239,4 +239,20 @@ public sealed class CatalogTests(StandInFixture server) : IAsyncLifetime
         await Check("generic_code", b => Api.PostV1GenericsAsync(b), (c, b) => Api.PutV1GenericsAsync(c, b),
             c => Api.GetV1Generics2Async(c), c => Api.DeleteV1GenericsAsync(c));
     }
+
+    [Fact]
+    public async Task Products_stored_with_a_brand_category_or_generic_are_attached_to_it()
+    {
+        var (brand, category, generic, ivId) = (Code("brand"), Code("cat"), Code("GEN"), Code("iv"));
+        await Api.PostV1BrandsAsync(new { BrandCode = brand, NameEn = "Acme" });
+        await Api.PostV1CategoriesAsync(new { CategoryCode = category, NameEn = "Pain relief" });
+        await Api.PostV1GenericsAsync(new { GenericCode = generic, NameEn = "Paracetamol" });
+
+        await Api.PostV1ProductsAsync(new { IvId = ivId, NameEn = "Tablets", BrandId = brand, CategoryId = category, Generics = new[] { generic } });
+
+        Assert.Equal(new[] { brand }, Codes(await Api.GetV1BrandsAsync(search: brand, hasProducts: true)));
+        Assert.Equal(new[] { ivId }, (await Api.GetCategoriesCodeAsync(category))["products"]!.Values<string>());
+        Assert.Equal(1, (int)(await Api.GetGenericsCodeAsync(generic))["product_count"]!);
+        await Assert.ThrowsAsync<CalrezoConflictException>(() => Api.DeleteBrandsCodeAsync(brand));
+    }
 }
