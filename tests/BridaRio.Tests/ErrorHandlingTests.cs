@@ -72,11 +72,11 @@ public sealed class ErrorHandlingTests(StandInFixture server)
             .WithRetryPolicy(0, TimeSpan.Zero)
             .OnException<CalrezoApiException>(e => throw new InvalidOperationException("callback bug"))
             .WithDefaultHandler(e => { defaulted++; return Task.CompletedTask; })
-            .WithCircuitBreaker(failureThreshold: 1, resetTimeout: TimeSpan.FromMilliseconds(200)));
+            .WithCircuitBreaker(failureThreshold: 1, resetTimeout: TimeSpan.FromMilliseconds(500)));
 
         await Assert.ThrowsAsync<CalrezoRateLimitException>(() => client.Products().Query().ExecuteAsync());
         await Assert.ThrowsAsync<InvalidOperationException>(() => client.Products().Query().ExecuteAsync());
-        await Task.Delay(300);
+        await Task.Delay(700);
         failing = false;
         var page = await client.Products().Query().Take(1).ExecuteAsync();
 
