@@ -67,6 +67,24 @@ public static partial class StandIn
             }
         });
 
+        // A copy under a new id, as a draft; the body's fields override the copied ones.
+        app.MapPost("/api/v1/offers/{id}/clone", async (string id, HttpRequest request) =>
+        {
+            var body = await ReadObject(request) ?? new JsonObject();
+            lock (store.Gate)
+            {
+                if (!store.Offers.TryGetValue(id, out var offer))
+                    return OfferNotFound(id);
+                var copy = (JsonObject)offer.DeepClone();
+                copy.Remove("remote_offer_id");
+                copy["status"] = "draft";
+                foreach (var (field, value) in body)
+                    copy[field] = value?.DeepClone();
+                var (cloneId, error) = SaveOffer(store, null, copy);
+                return error ?? Results.Json(OfferAnswer(cloneId!, "Offer cloned"), statusCode: 201);
+            }
+        });
+
         app.MapPatch("/api/v1/offers/{id}/status", async (string id, HttpRequest request) =>
         {
             var body = await ReadObject(request) ?? new JsonObject();

@@ -31,14 +31,7 @@ public static partial class StandIn
             foreach (var field in serverFields)
                 sku.Remove(field);
             var ivId = Sku.Text(sku, "iv_id")!;
-            var productIvId = Sku.Text(sku, "product_iv_id")!;
-            var product = store.Products.TryGetValue(productIvId, out var p) ? p : null;
-            sku["id"] = Guid.NewGuid().ToString("N");
-            sku["product_id"] = Sku.Text(product, "id");
-            sku["branch_id"] = store.Branches.TryGetValue(Sku.Text(sku, "branch_iv_id")!, out var branch) ? Sku.Text(branch, "id") : null;
-            sku["hash"] = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
-                product == null ? productIvId : Sku.Text(product, "name") + "\n" + Sku.Text(product, "description")))).ToLowerInvariant();
-            sku["organization_id"] = store.OrganizationId;
+            Sku.Stamp(store, sku);
             sku["created"] = Now();
             sku["updated"] = sku["created"]!.DeepClone();
             if (!store.Skus.TryAdd(Sku.Key(ivId, Sku.Text(sku, "branch_iv_id")!), sku))
@@ -98,6 +91,39 @@ public static partial class StandIn
             return Results.Json(Sku.Envelope("SKU deleted", new JsonObject { ["iv_id"] = ivId }));
         });
 
+        app.MapPost("/api/v1/skus/bulk", (HttpRequest request) =>
+            BulkUpsert(request, store, "skus", store.Skus, s => KeyOf(s, "iv_id", "branch_iv_id"), new[] { "iv_id", "branch_iv_id", "product_iv_id" },
+                (_, sku, isNew) =>
+                {
+                    if (isNew)
+                        Sku.Stamp(store, sku);
+                }));
+
+        // The price feed: each stored SKU's keys and price.
+        app.MapGet("/api/v1/skus/feed-prices", () =>
+        {
+            JsonNode[] prices;
+            lock (store.Gate)
+                prices = store.Skus.Values.OrderBy(s => Sku.Text(s, "created"), StringComparer.Ordinal)
+                    .Select(s => (JsonNode)new JsonObject
+                    {
+                        ["iv_id"] = s["iv_id"]!.DeepClone(),
+                        ["branch_iv_id"] = s["branch_iv_id"]!.DeepClone(),
+                        ["product_iv_id"] = s["product_iv_id"]?.DeepClone(),
+                        ["price"] = s["price"]?.DeepClone(),
+                        ["available"] = s["available"]?.DeepClone()
+                    }).ToArray();
+            return Results.Json(new JsonObject { ["data"] = new JsonArray(prices), ["count"] = prices.Length, ["timestamp"] = Now() });
+        });
+
+        app.MapGet("/api/v1/skus/health", () => Results.Json(new JsonObject
+        {
+            ["status"] = "healthy",
+            ["module"] = "skus",
+            ["skus"] = store.Skus.Count,
+            ["timestamp"] = Now()
+        }));
+
         app.MapGet("/api/v1/skus", (HttpRequest request) =>
         {
             var query = request.Query;
@@ -134,6 +160,19 @@ public static partial class StandIn
 file static class Sku
 {
     public static string Key(string ivId, string branchIvId) => ivId + "|" + branchIvId;
+
+    /// <summary>Sets a new SKU's server fields: its id, its product's and branch's ids, hash and tenant.</summary>
+    public static void Stamp(Store store, JsonObject sku)
+    {
+        var productIvId = Text(sku, "product_iv_id")!;
+        var product = store.Products.TryGetValue(productIvId, out var p) ? p : null;
+        sku["id"] = Guid.NewGuid().ToString("N");
+        sku["product_id"] = Text(product, "id");
+        sku["branch_id"] = store.Branches.TryGetValue(Text(sku, "branch_iv_id")!, out var branch) ? Text(branch, "id") : null;
+        sku["hash"] = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
+            product == null ? productIvId : Text(product, "name") + "\n" + Text(product, "description")))).ToLowerInvariant();
+        sku["organization_id"] = store.OrganizationId;
+    }
 
     /// <summary>The SKU in the branch given, or without a branch the oldest SKU with that iv_id.</summary>
     public static JsonObject? Find(Store store, string ivId, string? branchIvId) =>

@@ -1,0 +1,68 @@
+// Part of the stand-in Calrezo API (see Program.cs): the bulk upsert shared by the resources' bulk routes.
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+
+namespace CalrezoServer;
+
+public static partial class StandIn
+{
+    static partial void MapRawRoutes(WebApplication app, Store store)
+    {
+    }
+
+    /// <summary>The fields' values joined by '|', or null when one of them is blank.</summary>
+    public static string? KeyOf(JsonObject item, params string[] fields)
+    {
+        var values = fields.Select(f => item[f] is JsonValue v ? v.ToString() : null).ToList();
+        return values.Any(string.IsNullOrWhiteSpace) ? null : string.Join("|", values);
+    }
+
+    /// <summary>
+    /// Upserts each item of the body's list by its key (keyOf: the store key, null when the item
+    /// lacks its key fields): a known key gets the fields sent, an unknown one is created when it
+    /// has every required field. stamp(key, record, isNew) sets the server's own fields. Answers
+    /// the created, updated and failed counts.
+    /// </summary>
+    public static async Task<IResult> BulkUpsert(HttpRequest request, Store store, string list, ConcurrentDictionary<string, JsonObject> records,
+        Func<JsonObject, string?> keyOf, string[] required, Action<string, JsonObject, bool> stamp)
+    {
+        var items = (await ReadObject(request))?[list] as JsonArray;
+        if (items == null || items.Count == 0)
+            return Error(400, "Validation failed", (list, "is required"));
+        int created = 0, updated = 0;
+        var errors = new JsonArray();
+        lock (store.Gate)
+        {
+            for (var index = 0; index < items.Count; index++)
+            {
+                var item = items[index] as JsonObject ?? new JsonObject();
+                var key = keyOf(item);
+                var isNew = key == null || !records.TryGetValue(key, out _);
+                var missing = required.Where(f => item[f] is null || item[f] is JsonValue v && string.IsNullOrWhiteSpace(v.ToString())).ToList();
+                if (key == null || isNew && missing.Count > 0)
+                {
+                    errors.Add(new JsonObject { ["index"] = index, ["error"] = string.Join(", ", missing) + " is required" });
+                    continue;
+                }
+                var record = isNew ? new JsonObject { ["created"] = Now() } : records[key];
+                foreach (var (field, value) in item)
+                    if (value != null && field is not ("id" or "created" or "updated" or "organization_id" or "hash"))
+                        record[field] = value.DeepClone();
+                record["updated"] = Now();
+                stamp(key, record, isNew);
+                records[key] = record;
+                if (isNew)
+                    created++;
+                else
+                    updated++;
+            }
+        }
+        return Results.Json(new JsonObject
+        {
+            ["success"] = errors.Count == 0,
+            ["message"] = $"{created} created, {updated} updated, {errors.Count} failed",
+            ["timestamp"] = Now(),
+            ["data"] = new JsonObject { ["created"] = created, ["updated"] = updated, ["failed"] = errors.Count, ["errors"] = errors }
+        });
+    }
+}
