@@ -93,7 +93,7 @@ file static class CustomerRoutes
             var type = query["type"].ToString();
             return Page(store, query["page"], query["limit"], c =>
                 (search.Length == 0 || Matches(c, search)) &&
-                (status.Length == 0 || SameText(Text(c, "status"), status)) &&
+                (status.Length == 0 || status.Split(',').Any(st => SameText(Text(c, "status"), st))) &&
                 (type.Length == 0 || SameText(Text(c, "type"), type)));
         });
 

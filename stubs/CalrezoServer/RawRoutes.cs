@@ -8,6 +8,13 @@ public static partial class StandIn
 {
     static partial void MapRawRoutes(WebApplication app, Store store)
     {
+        // Customers are matched by email; an unknown email gets a new customer.
+        app.MapPost("/api/v1/customers/bulk", (HttpRequest request) =>
+            BulkUpsert(request, store, "customers", store.Customers,
+                c => KeyOf(c, "email") is { } email
+                    ? store.Customers.Values.FirstOrDefault(k => string.Equals(k["email"]?.ToString(), email, StringComparison.OrdinalIgnoreCase))?["id"]?.ToString() ?? Guid.NewGuid().ToString()
+                    : null,
+                new[] { "first_name", "last_name", "email" }, (id, customer, isNew) => customer["id"] = id));
     }
 
     /// <summary>The fields' values joined by '|', or null when one of them is blank.</summary>

@@ -168,4 +168,58 @@ public sealed class RawResourceTests(StandInFixture server)
         await raw.DeleteV1OffersAsync(id);
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.PostOffersCloneAsync(id));
     }
+
+    [Fact]
+    public async Task Customers_crud_lookup_search_list_by_statuses_and_addresses()
+    {
+        var raw = await RawAsync();
+        var tag = NewId("raw-c");
+
+        var id = (await raw.PostV1CustomersAsync(new { firstName = "Ana", lastName = tag, email = tag + "@x.test", status = "active" })).Value<string>("id")!;
+        await raw.PostV1CustomersAsync(new { firstName = "Ben", lastName = tag, email = tag + "@y.test", status = "suspended" });
+        await raw.PutV1CustomersAsync(id, new { firstName = "Anna", lastName = tag, email = tag + "@x.test", status = "inactive" });
+        var addressId = (await raw.PostCustomersAddressesAsync(id, new { label = "home", addressLine1 = "1 Road", city = "Doha", country = "QA" })).Value<string>("id")!;
+        await raw.PutCustomersAddressesAsync(id, addressId, new { label = "work", addressLine1 = "2 Road", city = "Doha", country = "QA" });
+        var addresses = await raw.GetCustomersAddressesAsync(id);
+        var listed = await raw.GetV1CustomersAsync(status: "active,inactive", search: tag);
+        var found = await raw.PostCustomersSearchAsync(new { query = tag, status = new[] { "suspended" } });
+
+        Assert.Equal("Anna", (await raw.GetCustomersLookupAsync(email: tag + "@x.test")).Value<string>("first_name"));
+        Assert.Equal("work", addresses["data"]![0]!.Value<string>("label"));
+        Assert.Equal(new[] { id }, listed["data"]!.Select(c => c.Value<string>("id")));
+        Assert.Equal(new[] { "Ben" }, found["data"]!.Select(c => c.Value<string>("first_name")));
+        await raw.DeleteCustomersAddressesAsync(id, addressId);
+        await raw.DeleteV1CustomersAsync(id);
+        await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.GetV1Customers2Async(id));
+    }
+
+    [Fact]
+    public async Task Customers_bulk_upserts_by_email()
+    {
+        var raw = await RawAsync();
+        var email = NewId("raw-cb") + "@x.test";
+        var id = (await raw.PostV1CustomersAsync(new { firstName = "Old", lastName = "L", email })).Value<string>("id")!;
+
+        var bulk = await raw.PostCustomersBulkAsync(new { customers = new object[] { new { firstName = "New", email = email.ToUpperInvariant() }, new { firstName = "Fresh", lastName = "L", email = "f" + email }, new { firstName = "No email" } } });
+
+        Assert.Equal((1, 1, 1), (bulk["data"]!.Value<int>("created"), bulk["data"]!.Value<int>("updated"), bulk["data"]!.Value<int>("failed")));
+        Assert.Equal("New", (await raw.GetV1Customers2Async(id)).Value<string>("first_name"));
+        Assert.Equal("Fresh", (await raw.GetCustomersLookupAsync(email: "f" + email)).Value<string>("first_name"));
+    }
+
+    [Fact]
+    public async Task Customer_groups_crud_through_the_raw_api()
+    {
+        var raw = await RawAsync();
+        var name = NewId("raw-g");
+
+        var id = (await raw.PostV1CustomerGroupsAsync(new { name, description = "d" })).Value<string>("id")!;
+        await raw.PutV1CustomerGroupsAsync(id, new { name = name + "-2" });
+        var total = (await raw.GetV1CustomerGroupsAsync(1, 1))["meta"]!.Value<long>("total_count");
+        var newest = (await raw.GetV1CustomerGroupsAsync(total, 1))["data"]!.Single();
+
+        Assert.Equal((id, name + "-2"), (newest.Value<string>("id"), newest.Value<string>("name")));
+        await raw.DeleteV1CustomerGroupsAsync(id);
+        await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.DeleteV1CustomerGroupsAsync(id));
+    }
 }
