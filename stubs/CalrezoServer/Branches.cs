@@ -17,13 +17,9 @@ public static partial class StandIn
     {
         app.MapPost("/api/v1/branches", async (HttpRequest request) =>
         {
-            if (!request.HasFormContentType)
-                return Error(400, "multipart/form-data is expected");
-            var form = await request.ReadFormAsync();
-            var missing = new[] { "iv_id", "name_en", "name_ar", "location" }
-                .Where(f => string.IsNullOrWhiteSpace(form[f])).Select(f => (f, "is required")).ToArray();
-            if (missing.Length > 0)
-                return Error(400, "Branch validation failed", missing);
+            var (form, refused) = await ReadBranchForm(request);
+            if (refused != null)
+                return refused;
             var ivId = form["iv_id"].ToString();
             if (store.Branches.ContainsKey(ivId))
                 return Error(409, $"Branch '{ivId}' already exists");
@@ -54,11 +50,11 @@ public static partial class StandIn
 
         app.MapPut("/api/v1/branches/{ivId}", async (string ivId, HttpRequest request) =>
         {
-            if (!request.HasFormContentType)
-                return Error(400, "multipart/form-data is expected");
-            var form = await request.ReadFormAsync();
             if (!store.Branches.TryGetValue(ivId, out var branch))
                 return Error(404, $"Branch '{ivId}' not found");
+            var (form, refused) = await ReadBranchForm(request);
+            if (refused != null)
+                return refused;
             lock (store.Gate)
             {
                 var changed = branch.DeepClone().AsObject();
@@ -126,6 +122,17 @@ public static partial class StandIn
                 ["meta"] = new JsonObject { ["sort"] = nearLat != null && nearLon != null ? "distance" : sort }
             });
         });
+    }
+
+    /// <summary>Reads the multipart form; a 400 when it is not one or lacks a field every write sends.</summary>
+    private static async Task<(IFormCollection Form, IResult? Refused)> ReadBranchForm(HttpRequest request)
+    {
+        if (!request.HasFormContentType)
+            return (FormCollection.Empty, Error(400, "multipart/form-data is expected"));
+        var form = await request.ReadFormAsync();
+        var missing = new[] { "iv_id", "name_en", "name_ar", "location" }
+            .Where(f => string.IsNullOrWhiteSpace(form[f])).Select(f => (f, "is required")).ToArray();
+        return (form, missing.Length > 0 ? Error(400, "Branch validation failed", missing) : null);
     }
 
     /// <summary>

@@ -35,7 +35,8 @@ public sealed class BranchTests(StandInFixture server)
             .WithEmail("olaya@example.com").WithStatus(BranchStatus.Published).AsActive()
             .WithWorkingHours(w => w.Monday("09:00", "17:00").ClosedOn(DayOfWeek.Friday))
             .WithMapsIds("g-1", "a-1")
-            .WithImageFiles(Png("hero.png", 4), Png("banner.jpg", 5), Png("p1.png", 6), Png("p2.png", 7));
+            .WithImageFiles(Png("hero.png", 4), Png("banner.jpg", 5))
+            .WithImageBytes(null, null, Tuple.Create(new byte[6], "p1.png"), Tuple.Create(new byte[7], "p2.png"));
         var branch = await builder.ExecuteAsync();
 
         Assert.Equal(ivId, branch.IvId);
@@ -100,6 +101,36 @@ public sealed class BranchTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Update_without_fetching_needs_every_field_and_unknown_branches_are_not_found()
+    {
+        using var client = await server.ClientAsync();
+        var branches = client.GetUnderlyingClient().Branches;
+        var ivId = NewId();
+        await Add(branches, ivId);
+
+        using var complete = client.Branches().Update(ivId).WithoutFetchingCurrent()
+            .WithName("Blind", "أعمى").AtLocation(1, 2).UpdateBannerImage(Png("b.gif", 3));
+        var branch = await complete.ExecuteAsync();
+        using var imageOnly = client.Branches().Update(ivId).WithoutFetchingCurrent().UpdateBannerImage(Png("c.gif", 3));
+        var refused = await Assert.ThrowsAsync<CalrezoOperationException>(() => imageOnly.ExecuteAsync());
+        var blank = await Assert.ThrowsAsync<CalrezoOperationException>(() =>
+            client.Branches().Update(ivId).WithoutFetchingCurrent().WithEmail("x@example.com").ExecuteAsync());
+        var unknown = await Assert.ThrowsAsync<CalrezoOperationException>(() =>
+            client.Branches().Update(NewId()).WithName("n1", "n2").ExecuteAsync());
+
+        Assert.Equal(("Blind", 2.0), (branch.NameEn, branch.Location.Lon));
+        Assert.EndsWith("/b.gif?size=3", branch.BannerImage);
+        Assert.Contains("English name is required", Assert.IsType<CalrezoValidationException>(refused.InnerException).Message);
+        Assert.Equal(["name_en", "name_ar"],
+            Assert.IsType<CalrezoValidationException>(blank.InnerException).ValidationErrors.Select(e => e.Field));
+        Assert.IsType<CalrezoNotFoundException>(unknown.InnerException);
+        await Assert.ThrowsAsync<CalrezoNotFoundException>(() => branches.UpdateAsync(NewId(), new BranchRequest
+        {
+            NameEn = "n1", NameAr = "n2", Location = new Location { Lat = 1, Lon = 1 }
+        }));
+    }
+
+    [Fact]
     public async Task Service_update_without_images_changes_the_branch()
     {
         using var client = await server.ClientAsync();
@@ -153,14 +184,13 @@ public sealed class BranchTests(StandInFixture server)
         var all = await branches.ListAllAsync(new BranchListRequest { Search = tag, Limit = 2, Sort = "name_en" });
         var streamed = client.Branches().Stream().WithQuery(q => q.SearchFor(tag).Take(2)).StreamAsync().ToList();
         var requested = client.Branches().Stream().WithQuery((BranchListRequest r) => r.Search = tag).StreamAsync().ToList();
-        var seen = new System.Collections.Concurrent.ConcurrentBag<string>();
         var processed = await client.Branches().Stream().WithQuery(q => q.SearchFor(tag).Take(2))
-            .Process(b => { seen.Add(b.IvId); return Task.CompletedTask; }).ProcessAllAsync();
+            .Process(_ => Task.CompletedTask).ProcessAllAsync();
 
         Assert.Equal(Enumerable.Range(0, 5).Select(i => $"{tag}-{i}"), all.Select(b => b.IvId));
         Assert.Equal(5, streamed.Count);
         Assert.Equal(5, requested.Count);
-        Assert.Equal(5, seen.Count);
+        Assert.Equal((5, 0), (processed.SuccessfulItems.Count, processed.ErrorCount));
     }
 
     [Fact]
@@ -182,13 +212,15 @@ public sealed class BranchTests(StandInFixture server)
         }));
         Assert.Equal("name_ar", Assert.Single(missing.ValidationErrors).Field);
 
-        // Refused on the client: coordinates, photo count, list paging.
+        // Refused on the client: coordinates, photo count, paging, id length.
         var offMap = Request(NewId(), lat: 91);
         await Assert.ThrowsAsync<CalrezoValidationException>(() => branches.CreateWithImagesAsync(offMap));
         var crowded = Request(NewId());
         crowded.Photos = Enumerable.Range(0, 21).Select(i => Png($"p{i}.png", 1)).ToList();
         await Assert.ThrowsAsync<CalrezoValidationException>(() => branches.CreateWithImagesAsync(crowded));
         await Assert.ThrowsAsync<CalrezoValidationException>(() => branches.ListAsync(new BranchListRequest { Limit = 101 }));
+        await Assert.ThrowsAsync<ArgumentException>(() => branches.GetByIvIdAsync(new string('x', 101)));
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => branches.FindNearbyAsync(91, 0));
         var outOfRange = await Assert.ThrowsAsync<CalrezoOperationException>(() =>
             client.Branches().Create().WithId(offMap.IvId).WithName("x1", "x2").AtLocation(10, 181).ExecuteAsync());
         Assert.IsType<CalrezoValidationException>(outOfRange.InnerException);
