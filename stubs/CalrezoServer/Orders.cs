@@ -31,7 +31,7 @@ public static partial class StandIn
             double? min = double.TryParse(q["min_amount"], CultureInfo.InvariantCulture, out var m1) ? m1 : null;
             double? max = double.TryParse(q["max_amount"], CultureInfo.InvariantCulture, out var m2) ? m2 : null;
             string? email = q["customer_email"], search = q["search"];
-            var list = store.Orders.Values.Where(o =>
+            var list = OrderKit.Snapshot(store).Where(o =>
                 OrderKit.Is(o, "order_status", q["status"]) && OrderKit.Is(o, "payment_status", q["payment_status"]) &&
                 OrderKit.Is(o, "fulfillment_status", q["fulfillment_status"]) && OrderKit.Is(o, "source", q["source"]) &&
                 OrderKit.Is(o, "currency", currency) &&
