@@ -1,4 +1,4 @@
-// Part of the stand-in Calrezo API (see Program.cs): the branch routes (multipart create and update).
+// Part of the stand-in Calrezo API (see Program.cs): the branch routes (multipart or JSON create and update).
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Json.Nodes;
@@ -124,12 +124,10 @@ public static partial class StandIn
         });
     }
 
-    /// <summary>Reads the multipart form; a 400 when it is not one or lacks a field every write sends.</summary>
+    /// <summary>Reads the multipart form or a JSON body; a 400 when it lacks a field every write sends.</summary>
     private static async Task<(IFormCollection Form, IResult? Refused)> ReadBranchForm(HttpRequest request)
     {
-        if (!request.HasFormContentType)
-            return (FormCollection.Empty, Error(400, "multipart/form-data is expected"));
-        var form = await request.ReadFormAsync();
+        var form = request.HasFormContentType ? await request.ReadFormAsync() : await JsonAsForm(request);
         var missing = new[] { "iv_id", "name_en", "name_ar", "location" }
             .Where(f => string.IsNullOrWhiteSpace(form[f])).Select(f => (f, "is required")).ToArray();
         return (form, missing.Length > 0 ? Error(400, "Branch validation failed", missing) : null);

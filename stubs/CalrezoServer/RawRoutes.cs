@@ -1,6 +1,8 @@
-// Part of the stand-in Calrezo API (see Program.cs): the bulk upsert shared by the resources' bulk routes.
+// Part of the stand-in Calrezo API (see Program.cs): the raw API's customer and branch bulk routes, branch
+// working hours, and the bulk upsert shared by the resources' bulk routes.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.Primitives;
 
 namespace CalrezoServer;
 
@@ -15,7 +17,53 @@ public static partial class StandIn
                     ? store.Customers.Values.FirstOrDefault(k => string.Equals(k["email"]?.ToString(), email, StringComparison.OrdinalIgnoreCase))?["id"]?.ToString() ?? Guid.NewGuid().ToString()
                     : null,
                 new[] { "first_name", "last_name", "email" }, (id, customer, isNew) => customer["id"] = id));
+
+        app.MapPost("/api/v1/branches/bulk", (HttpRequest request) =>
+            BulkUpsert(request, store, "branches", store.Branches, b => KeyOf(b, "iv_id"), new[] { "iv_id", "name_en", "name_ar", "location" },
+                (_, branch, isNew) =>
+                {
+                    if (!isNew)
+                        return;
+                    branch["id"] = Guid.NewGuid().ToString();
+                    branch["status"] ??= "New";
+                    branch["active"] ??= true;
+                    branch["photos"] ??= new JsonArray();
+                }));
+
+        // The body is the week: each day's open and close times, or closed.
+        app.MapPut("/api/v1/branches/{ivId}/working-hours", async (string ivId, HttpRequest request) =>
+        {
+            string[] days = { "monday", "tuesday", "wednesday", "thursday", "friday", "saturday", "sunday" };
+            var hours = await ReadObject(request);
+            if (hours == null || hours.Count == 0)
+                return Error(400, "Validation failed", ("working_hours", "is required"));
+            var wrong = hours.Where(d => !days.Contains(d.Key) || d.Value is not JsonObject).Select(d => (d.Key, "is not a day of the week")).ToArray();
+            if (wrong.Length > 0)
+                return Error(400, "Validation failed", wrong);
+            if (!store.Branches.TryGetValue(ivId, out var branch))
+                return Error(404, $"Branch '{ivId}' not found");
+            lock (store.Gate)
+            {
+                branch["working_hours"] = hours.DeepClone();
+                branch["updated"] = Now();
+            }
+            return Results.Json(new JsonObject
+            {
+                ["success"] = true,
+                ["message"] = "Working hours updated",
+                ["timestamp"] = Now(),
+                ["data"] = new JsonObject { ["iv_id"] = ivId, ["working_hours"] = hours }
+            });
+        });
     }
+
+    /// <summary>
+    /// A JSON body as form fields, objects and arrays as their JSON text, so that the branch
+    /// routes read the raw API's JSON writes as they read a multipart form.
+    /// </summary>
+    public static async Task<IFormCollection> JsonAsForm(HttpRequest request) =>
+        new FormCollection((await ReadObject(request) ?? new JsonObject()).Where(f => f.Value != null)
+            .ToDictionary(f => f.Key, f => new StringValues(f.Value is JsonValue v ? v.ToString() : f.Value!.ToJsonString())));
 
     /// <summary>The fields' values joined by '|', or null when one of them is blank.</summary>
     public static string? KeyOf(JsonObject item, params string[] fields)

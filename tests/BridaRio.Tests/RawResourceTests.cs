@@ -222,4 +222,41 @@ public sealed class RawResourceTests(StandInFixture server)
         await raw.DeleteV1CustomerGroupsAsync(id);
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.DeleteV1CustomerGroupsAsync(id));
     }
+
+    [Fact]
+    public async Task Branches_crud_working_hours_and_list_through_the_raw_api()
+    {
+        var raw = await RawAsync();
+        var ivId = NewId("raw-br");
+        var location = new { lat = 25.28, lon = 51.53 };
+
+        var created = await raw.PostV1BranchesAsync(new { ivId, nameEn = "Old town", nameAr = "البلدة", location });
+        await raw.PutV1BranchesAsync(ivId, new { ivId, nameEn = "Old town", nameAr = "البلدة", location, active = false });
+        await raw.PutBranchesWorkingHoursAsync(ivId, new { monday = new { open = "09:00", close = "17:00" }, sunday = new { closed = true } });
+        var read = await raw.GetV1Branches2Async(ivId);
+        var listed = await raw.GetV1BranchesAsync(search: ivId, active: false, nearLat: 25.28, nearLon: 51.53, radiusKm: 1);
+
+        Assert.Equal(created["data"]!.Value<string>("id"), read.Value<string>("id"));
+        Assert.Equal(("17:00", false), (read["working_hours"]!["monday"]!.Value<string>("close"), read.Value<bool>("active")));
+        Assert.Equal(new[] { ivId }, listed["branches"]!.Select(b => b.Value<string>("iv_id")));
+        await Assert.ThrowsAsync<CalrezoValidationException>(() => raw.PutBranchesWorkingHoursAsync(ivId, new { someday = new { open = "09:00" } }));
+        await raw.DeleteV1BranchesAsync(ivId);
+        await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.GetV1Branches2Async(ivId));
+    }
+
+    [Fact]
+    public async Task Branches_bulk_upserts_by_iv_id()
+    {
+        var raw = await RawAsync();
+        var (known, fresh) = (NewId("raw-brb"), NewId("raw-brb"));
+        var location = new { lat = 1.0, lon = 2.0 };
+        await raw.PostBranchesBulkAsync(new { branches = new[] { new { ivId = known, nameEn = "Old", nameAr = "قديم", location } } });
+
+        var bulk = await raw.PostBranchesBulkAsync(new { branches = new object[] { new { ivId = known, nameEn = "New" }, new { ivId = fresh, nameEn = "Fresh", nameAr = "جديد", location }, new { ivId = NewId("raw-brb"), nameEn = "No location" } } });
+
+        Assert.Equal((1, 1, 1), (bulk["data"]!.Value<int>("created"), bulk["data"]!.Value<int>("updated"), bulk["data"]!.Value<int>("failed")));
+        var (updated, made) = (await raw.GetV1Branches2Async(known), await raw.GetV1Branches2Async(fresh));
+        Assert.Equal(("New", "قديم"), (updated.Value<string>("name_en"), updated.Value<string>("name_ar")));
+        Assert.Equal(("New", true), (made.Value<string>("status"), made.Value<bool>("active")));
+    }
 }
