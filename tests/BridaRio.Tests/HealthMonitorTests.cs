@@ -1,0 +1,39 @@
+using System.Collections.Concurrent;
+using BridaRio.Client;
+using BridaRio.Exceptions;
+using BridaRio.Logging;
+
+namespace BridaRio.Tests;
+
+/// <summary>Its own stand-in, so its minute-long wait runs beside the other tests.</summary>
+public sealed class HealthMonitorTests(StandInFixture server) : IClassFixture<StandInFixture>
+{
+    private sealed class ListLogger : ICalrezoLogger
+    {
+        public readonly ConcurrentQueue<string> Lines = new();
+        public bool IsEnabled(LogLevel level) => true;
+        public void Log<TState>(LogLevel level, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) =>
+            Lines.Enqueue(formatter(state, exception));
+        public IDisposable? BeginScope<TState>(TState state) where TState : class => null;
+    }
+
+    [Fact]
+    public async Task Client_reports_per_endpoint_metrics_every_minute()
+    {
+        var logger = new ListLogger();
+        var configuration = server.Configuration();
+        configuration.Logger = logger;
+        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        var api = client.GetUnderlyingClient();
+
+        await api.Health.GetPingAsync();
+        await api.Health.GetPingAsync();
+        await Assert.ThrowsAsync<CalrezoNotFoundException>(() => api.Queue.GetJobAsync("missing"));
+        var deadline = DateTime.UtcNow.AddSeconds(75);
+        while (DateTime.UtcNow < deadline && !logger.Lines.Any(l => l.StartsWith("Endpoint metrics for GET /api/v1/jobs/missing")))
+            await Task.Delay(500);
+
+        Assert.Contains(logger.Lines, l => l.StartsWith("Endpoint metrics for GET /api/v1/ping: Requests=2, Success=100.0%"));
+        Assert.Contains(logger.Lines, l => l.StartsWith("Endpoint metrics for GET /api/v1/jobs/missing: Requests=1, Success=0.0%"));
+    }
+}
