@@ -273,7 +273,7 @@ namespace BridaRio.Client
                     NameAr = $"منتج عينة {index}",
                     AveragePrice = basePrice,
                     AveragePriceAfterVat = priceAfterVat,
-                    VatValue = vatRate,
+                    VatValue = vatRate * 100,
                     Barcode = _productConfig.DefaultBarcodeGenerator != null ? _productConfig.DefaultBarcodeGenerator() : $"890000000{index:D4}",
                     SitemapPriority = _productConfig.DefaultSitemapPriority ?? 0.5,
                     IsEnabled = true
@@ -377,18 +377,17 @@ namespace BridaRio.Client
 
                 // Get the created products and branches
                 var productsResponse = await _client.Products.ListAsync(
-                    new ProductListRequest { Limit = Math.Min(_productCount, 10) }, 
+                    new ProductListRequest { Limit = Math.Min(_productCount, 10), Search = "Sample Product" }, 
                     cancellationToken
                 ).ConfigureAwait(false);
 
                 var branchesResponse = await _client.Branches.ListAsync(
-                    new BranchListRequest { Limit = Math.Min(_branchCount, 5) }, 
+                    new BranchListRequest { Limit = Math.Min(_branchCount, 5), Search = "Sample Branch" }, 
                     cancellationToken
                 ).ConfigureAwait(false);
 
-                // Only one page is read, with no explicit filter or order, so the page can contain
-                // non-sample records. The sample entries found may then be fewer than were
-                // created, or none at all.
+                // Only one page is read, searched for the sample names; the prefix check drops any
+                // other record the search matched.
                 var sampleProducts = productsResponse.Data
                     .Where(p => p.IvId.StartsWith("SAMPLE-PROD-"))
                     .Take(5)

@@ -91,7 +91,7 @@ namespace BridaRio.Services
                 RecordFailure();
                 operation.SetError(ex);
                 _logger?.LogError(ex, "Failed to create branch {BranchId}", request.IvId);
-                // Exceptions that are already CalrezoException pass through unchanged. Anything
+                // CalrezoExceptions and cancellations pass through unchanged. Anything
                 // else is wrapped with the operation name and branch id.
                 throw EnhanceException(ex, nameof(CreateAsync), request.IvId);
             }
@@ -809,7 +809,7 @@ namespace BridaRio.Services
         {
             // Exceptions that are already library exceptions keep their type and message so that
             // callers can catch them directly.
-            if (ex is CalrezoException)
+            if (ex is CalrezoException or OperationCanceledException)
                 return ex;
 
             return new CalrezoOperationException(

@@ -107,7 +107,7 @@ namespace BridaRio.Services
                 RecordFailure();
                 operation.SetError(ex);
                 LogError(nameof(CreateAsync), ex);
-                // Exceptions that are already CalrezoException pass through unchanged. All others
+                // CalrezoExceptions and cancellations pass through unchanged. All others
                 // are wrapped together with the operation name and the IV ID.
                 throw EnhanceException(ex, nameof(CreateAsync), request.IvId);
             }
@@ -580,7 +580,7 @@ namespace BridaRio.Services
         /// <returns>An enhanced exception with additional context.</returns>
         private static Exception EnhanceException(Exception ex, string operation, string? productId)
         {
-            if (ex is CalrezoException)
+            if (ex is CalrezoException or OperationCanceledException)
                 return ex;
 
             return new CalrezoOperationException(

@@ -663,7 +663,7 @@ namespace BridaRio.Services
         /// </summary>
         private static Exception EnhanceException(Exception ex, string operation, string? skuId)
         {
-            if (ex is CalrezoException)
+            if (ex is CalrezoException or OperationCanceledException)
                 return ex;
 
             return new CalrezoOperationException($"SKU service operation '{operation}' failed" +

@@ -1,0 +1,35 @@
+using BridaRio.Client;
+using BridaRio.Models;
+
+namespace BridaRio.Tests;
+
+[Collection("stand-in")]
+public sealed class QuickSetupTests(StandInFixture server)
+{
+    [Fact]
+    public async Task Quick_setup_creates_samples_and_skus_and_a_second_run_skips_them()
+    {
+        using var client = await server.ClientAsync();
+        var api = client.GetUnderlyingClient();
+        var barcodes = 0;
+        QuickSetupBuilder Setup() => client.QuickSetup().WithSampleProducts(3).WithSampleBranches(2).CreateSkusAutomatically()
+            .ConfigureProducts(p => p.WithVatPercentage(0.05).WithDefaultBarcode(() => $"7700{Interlocked.Increment(ref barcodes):D4}"))
+            .ConfigureBranches(b => b.WithLocation(21.5, 39.2).WithDefaultStatus(BranchStatus.Published))
+            .WithTimeout(TimeSpan.FromSeconds(30));
+
+        // The sample ids are fixed (SAMPLE-PROD-001...), and this is the only test that makes them.
+        var first = await Setup().ExecuteAsync(StandInFixture.Jwt());
+        var second = await Setup().ExecuteAsync(StandInFixture.Jwt());
+        var product = await api.Products.GetByIvIdAsync("SAMPLE-PROD-002");
+        var branch = await api.Branches.GetByIvIdAsync("SAMPLE-BRANCH-001");
+        var sku = await api.SkUs.GetByIvIdAsync("SAMPLE-PROD-002-SAMPLE-BRANCH-001", "SAMPLE-BRANCH-001");
+
+        Assert.True(first.Success && second.Success, string.Join("; ", first.Errors.Concat(second.Errors).Select(e => e.Description)));
+        Assert.Equal((3, 2, 6), (first.CreatedProductCount, first.CreatedBranchCount, first.CreatedSkuCount));
+        Assert.Equal((0, 0, 0), (second.CreatedProductCount, second.CreatedBranchCount, second.CreatedSkuCount));
+        Assert.Equal((first.ExistingProductCount + 3, first.ExistingBranchCount + 2), (second.ExistingProductCount, second.ExistingBranchCount));
+        Assert.Equal((70d, 5d, 73.5), (product.AveragePrice, product.VatValue, Math.Round(product.AveragePriceAfterVat!.Value, 2)));
+        Assert.Equal((21.51, "Published"), (Math.Round(branch.Location.Lat, 2), branch.Status));
+        Assert.Equal((product.Barcode, 70d), (sku.Barcode, sku.Price));
+    }
+}
