@@ -32,4 +32,16 @@ public sealed class QuickSetupTests(StandInFixture server)
         Assert.Equal((21.51, "Published"), (Math.Round(branch.Location.Lat, 2), branch.Status));
         Assert.Equal((product.Barcode, 70d), (sku.Barcode, sku.Price));
     }
+
+    [Fact]
+    public async Task Quick_setup_with_a_refused_token_records_the_failed_exchange_and_creates_nothing()
+    {
+        using var client = await server.ClientAsync();
+
+        var result = await client.QuickSetup().WithSampleProducts(1).ExecuteAsync("not-a-jwt");
+
+        Assert.False(result.Success);
+        Assert.IsType<BridaRio.Exceptions.CalrezoInitializationException>(Assert.Single(result.Errors).Exception);
+        Assert.Equal(0, result.CreatedProductCount);
+    }
 }
