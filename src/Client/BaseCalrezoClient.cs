@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -48,10 +49,10 @@ public sealed class BaseCalrezoClient : IDisposable
         _healthMonitor.Start();
         _concurrency = new SemaphoreSlim(Math.Max(1, configuration.MaxConcurrentRequests));
 
-        Products = new ProductService(this, _logger as ICalrezoLogger<ProductService>);
-        Customers = new CustomerService(this, _logger as ICalrezoLogger<CustomerService>);
-        Branches = new BranchService(this, _logger as ICalrezoLogger<BranchService>);
-        SkUs = new SkuService(this, _logger as ICalrezoLogger<SkuService>);
+        Products = new ProductService(this, LoggerFor<ProductService>());
+        Customers = new CustomerService(this, LoggerFor<CustomerService>());
+        Branches = new BranchService(this, LoggerFor<BranchService>());
+        SkUs = new SkuService(this, LoggerFor<SkuService>());
         Offers = new OfferService(this);
         Integrations = new IntegrationService(this);
         Health = new HealthService(this);
@@ -133,8 +134,16 @@ public sealed class BaseCalrezoClient : IDisposable
         var branches = await Branches.ListAsync(new BranchListRequest { Page = 1, Limit = 1 }, cancellationToken).ConfigureAwait(false);
         result.ExistingProductCount = products.TotalCount;
         result.ExistingBranchCount = branches.Pagination?.TotalItems ?? 0;
+        result.NeedsProductSetup = result.ExistingProductCount == 0;
+        result.NeedsBranchSetup = result.ExistingBranchCount == 0;
+        result.Success = true;
+        result.CompletedAt = DateTimeOffset.UtcNow;
+        result.Duration = result.CompletedAt - result.StartedAt;
         return result;
     }
+
+    /// <summary>The configured logger as the typed logger a service takes, or null without one.</summary>
+    private ICalrezoLogger<T>? LoggerFor<T>() => _logger == null ? null : new ForwardingLogger<T>(_logger);
 
     internal RequestData CreateRequest(HttpMethod method, string path)
     {
@@ -244,7 +253,7 @@ public sealed class BaseCalrezoClient : IDisposable
             409 => new CalrezoConflictException(info.Message,
                 info.ValidationErrors.ConvertAll(e => new ValidationError(e.Field, e.Message, e.Code))),
             429 => new CalrezoRateLimitException(info.Message,
-                response.Headers.RetryAfter?.Delta ?? TimeSpan.Zero),
+                response.Headers.RetryAfter?.Delta ?? response.Headers.RetryAfter?.Date - DateTimeOffset.UtcNow ?? TimeSpan.Zero),
             >= 500 => new CalrezoServerException(info.Message, response.StatusCode),
             _ => new CalrezoApiException(info.Message, response.StatusCode)
         };
@@ -264,7 +273,9 @@ public sealed class BaseCalrezoClient : IDisposable
                     return (T)(object)new JObject { ["status"] = (int)status };
                 if (JsonObjectCoercion.TryWrapNonJson(body, mediaType, out var wrapped))
                     return (T)(object)wrapped!;
-                var token = JToken.Parse(body);
+                // Date strings stay as the server sent them.
+                using var reader = new JsonTextReader(new StringReader(body)) { DateParseHandling = DateParseHandling.None };
+                var token = JToken.ReadFrom(reader);
                 return (T)(object)(token as JObject ?? new JObject { ["data"] = token });
             }
 

@@ -170,7 +170,7 @@ file static class Sku
         sku["product_id"] = Text(product, "id");
         sku["branch_id"] = store.Branches.TryGetValue(Text(sku, "branch_iv_id")!, out var branch) ? Text(branch, "id") : null;
         sku["hash"] = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
-            product == null ? productIvId : Text(product, "name") + "\n" + Text(product, "description")))).ToLowerInvariant();
+            product == null ? productIvId : string.Join("\n", new[] { "name_en", "name_ar", "desc_en", "desc_ar" }.Select(f => Text(product, f)))))).ToLowerInvariant();
         sku["organization_id"] = store.OrganizationId;
     }
 

@@ -37,4 +37,23 @@ public sealed class ErrorMappingTests(StandInFixture server)
             Assert.Equal($"{e.Text}Request ID: {e.Error.RequestId}{Environment.NewLine}", e.Error.Message);
         });
     }
+
+    [Fact]
+    public async Task Rate_limit_with_an_http_date_retry_after_waits_until_that_date()
+    {
+        var handler = new FaultHandler((r, call) =>
+        {
+            if (call == 1)
+                return null;
+            var response = FaultHandler.Status(429);
+            response.Headers.RetryAfter = new System.Net.Http.Headers.RetryConditionHeaderValue(DateTimeOffset.UtcNow.AddMinutes(2));
+            return response;
+        });
+        using var client = await CalrezoClient.Create(server.Configuration(), new HttpClient(handler)).WithAuthenticationAsync(StandInFixture.Jwt());
+        client.WithErrorHandling(h => h.WithRetryPolicy(0, TimeSpan.Zero));
+
+        var error = await Assert.ThrowsAsync<CalrezoRateLimitException>(() => client.GetUnderlyingClient().Health.GetPingAsync());
+
+        Assert.InRange(error.RetryAfter, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
+    }
 }

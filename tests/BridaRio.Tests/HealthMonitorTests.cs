@@ -5,18 +5,19 @@ using BridaRio.Logging;
 
 namespace BridaRio.Tests;
 
+/// <summary>Keeps every line it is given, for tests that read what the client logged.</summary>
+internal sealed class ListLogger : ICalrezoLogger
+{
+    public readonly ConcurrentQueue<string> Lines = new();
+    public bool IsEnabled(LogLevel level) => true;
+    public void Log<TState>(LogLevel level, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) =>
+        Lines.Enqueue(formatter(state, exception));
+    public IDisposable? BeginScope<TState>(TState state) where TState : class => null;
+}
+
 /// <summary>Its own stand-in, so its minute-long wait runs beside the other tests.</summary>
 public sealed class HealthMonitorTests(StandInFixture server) : IClassFixture<StandInFixture>
 {
-    private sealed class ListLogger : ICalrezoLogger
-    {
-        public readonly ConcurrentQueue<string> Lines = new();
-        public bool IsEnabled(LogLevel level) => true;
-        public void Log<TState>(LogLevel level, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) =>
-            Lines.Enqueue(formatter(state, exception));
-        public IDisposable? BeginScope<TState>(TState state) where TState : class => null;
-    }
-
     [Fact]
     public async Task Client_reports_per_endpoint_metrics_every_minute()
     {

@@ -1,8 +1,11 @@
+using BridaRio.Client;
 using BridaRio.Logging;
+using BridaRio.Models;
 
 namespace BridaRio.Tests;
 
-public sealed class LoggingTests
+[Collection("stand-in")]
+public sealed class LoggingTests(StandInFixture server)
 {
     private const string Stamp = @"^\[\d{2}:\d{2}:\d{2}\.\d{3}\] ";
 
@@ -51,5 +54,20 @@ public sealed class LoggingTests
         Assert.True(logger.IsEnabled(LogLevel.Debug));
         Assert.False(NullLogger.Instance.IsEnabled(LogLevel.Critical));
         Assert.Matches(Stamp + @"INFO Dictionary<String, List<Int32>>: took 12\.3 ms for null after \{Retries\}$", Assert.Single(lines));
+    }
+
+    [Fact]
+    public async Task Services_write_their_lines_to_the_configured_logger()
+    {
+        var logger = new ListLogger();
+        var configuration = server.Configuration();
+        configuration.Logger = logger;
+        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        var ivId = "log-" + Guid.NewGuid().ToString("N");
+
+        await client.GetUnderlyingClient().Products.CreateAsync(new ProductRequest(ivId) { NameEn = "Tea", NameAr = "شاي" });
+
+        Assert.Contains("Product created with IV ID: " + ivId, logger.Lines);
+        Assert.Contains("SkuService initialized with max 25 concurrent operations", logger.Lines);
     }
 }

@@ -44,4 +44,28 @@ public sealed class QuickSetupTests(StandInFixture server)
         Assert.IsType<BridaRio.Exceptions.CalrezoInitializationException>(Assert.Single(result.Errors).Exception);
         Assert.Equal(0, result.CreatedProductCount);
     }
+
+    [Fact]
+    public async Task Setup_summary_says_what_an_empty_store_needs_and_when_it_was_read()
+    {
+        var empty = new StandInFixture();
+        await empty.InitializeAsync();
+        try
+        {
+            using var client = new BaseCalrezoClient(empty.Configuration());
+
+            var before = await client.QuickSetupAsync(StandInFixture.Jwt());
+            await client.Products.CreateAsync(new ProductRequest("summary-1") { NameEn = "Tea", NameAr = "شاي" });
+            var after = await client.QuickSetupAsync(StandInFixture.Jwt());
+
+            Assert.Equal((true, 0, true, true), (before.Success, before.ExistingProductCount, before.NeedsProductSetup, before.NeedsBranchSetup));
+            Assert.Equal((true, 1, false, true), (after.Success, after.ExistingProductCount, after.NeedsProductSetup, after.NeedsBranchSetup));
+            Assert.True(before.CompletedAt >= before.StartedAt && before.CompletedAt <= after.StartedAt);
+            Assert.Equal(before.CompletedAt - before.StartedAt, before.Duration);
+        }
+        finally
+        {
+            await empty.DisposeAsync();
+        }
+    }
 }

@@ -170,6 +170,17 @@ public sealed class RawResourceTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Raw_answers_keep_date_strings_as_the_server_sent_them()
+    {
+        var raw = await RawAsync();
+
+        var created = await raw.PostV1OffersAsync(new { name = NewId("raw-dates"), offerType = "discount", startAt = "2026-06-30T18:00:00+03:00", endAt = "2026-07-01T00:00:00Z" });
+        var offer = await raw.GetV1Offers2Async(created["data"]!.Value<string>("id")!);
+
+        Assert.Equal(("2026-06-30T18:00:00+03:00", "2026-07-01T00:00:00Z"), ((string?)offer["start_at"], (string?)offer["end_at"]));
+    }
+
+    [Fact]
     public async Task Customers_crud_lookup_search_list_by_statuses_and_addresses()
     {
         var raw = await RawAsync();
