@@ -253,7 +253,7 @@ public sealed class BaseCalrezoClient : IDisposable
             409 => new CalrezoConflictException(info.Message,
                 info.ValidationErrors.ConvertAll(e => new ValidationError(e.Field, e.Message, e.Code))),
             429 => new CalrezoRateLimitException(info.Message,
-                response.Headers.RetryAfter?.Delta ?? response.Headers.RetryAfter?.Date - DateTimeOffset.UtcNow ?? TimeSpan.Zero),
+                RequestExecutor.RetryAfterOf(response) ?? TimeSpan.Zero),
             >= 500 => new CalrezoServerException(info.Message, response.StatusCode),
             _ => new CalrezoApiException(info.Message, response.StatusCode)
         };

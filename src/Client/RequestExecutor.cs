@@ -46,9 +46,7 @@ internal sealed class RequestExecutor
                 if (attempt >= maxRetries || !ShouldRetry(response))
                     return response;
 
-                retryAfter = response.Headers.RetryAfter?.Delta;
-                if (response.Headers.RetryAfter?.Date is { } absolute)
-                    retryAfter = absolute - DateTimeOffset.UtcNow;
+                retryAfter = RetryAfterOf(response);
                 // Retried responses are disposed here; only the response finally returned is left
                 // to the caller.
                 response.Dispose();
@@ -96,6 +94,10 @@ internal sealed class RequestExecutor
         }
         finally { request?.Dispose(); }
     }
+
+    /// <summary>The wait a Retry-After header asks for, in seconds or until its date; null without one.</summary>
+    internal static TimeSpan? RetryAfterOf(HttpResponseMessage response) =>
+        response.Headers.RetryAfter?.Date is { } absolute ? absolute - DateTimeOffset.UtcNow : response.Headers.RetryAfter?.Delta;
 
     private static bool CanReplay(HttpMethod method) =>
         method == HttpMethod.Get || method == HttpMethod.Head || method == HttpMethod.Options ||

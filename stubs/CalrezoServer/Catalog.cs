@@ -32,11 +32,11 @@ file static class CatalogRoutes
     public static void Map(WebApplication app, Store store)
     {
         var brands = new CatalogKind("brands", "brand_code", store.Brands,
-            (product, code) => Text(product, "brand_id") == code);
+            (product, code) => FieldText(product, "brand_id") == code);
         var categories = new CatalogKind("categories", "category_code", store.Categories,
-            (product, code) => Text(product, "category_id") == code);
+            (product, code) => FieldText(product, "category_id") == code);
         var generics = new CatalogKind("generics", "generic_code", store.Generics,
-            (product, code) => Text(product, "generic") == code ||
+            (product, code) => FieldText(product, "generic") == code ||
                                product["generics"] is JsonArray list && list.Any(g => g?.ToString() == code));
         foreach (var kind in new[] { brands, categories, generics })
             MapCatalogKind(app, store, kind);
@@ -63,7 +63,7 @@ file static class CatalogRoutes
         {
             var body = await ReadObject(request) ?? new JsonObject();
             var hasProducts = body["has_products"]?.GetValue<bool>();
-            var matches = Matching(store, generics, Text(body, "query"), hasProducts);
+            var matches = Matching(store, generics, FieldText(body, "query"), hasProducts);
             return Results.Json(Page(matches, Number(body, "page"), Number(body, "limit")));
         });
 
@@ -74,16 +74,16 @@ file static class CatalogRoutes
                 if (root != null && !store.Categories.ContainsKey(root))
                     return Error(404, $"categories '{root}' not found");
                 JsonArray Level(string? parent, int depth) => new(store.Categories.Values
-                    .Where(c => Text(c, "parent_code") == parent)
-                    .OrderBy(c => Text(c, "category_code"), StringComparer.Ordinal)
+                    .Where(c => FieldText(c, "parent_code") == parent)
+                    .OrderBy(c => FieldText(c, "category_code"), StringComparer.Ordinal)
                     .Select(c => (JsonNode)Node(c, depth)).ToArray());
                 JsonObject Node(JsonObject category, int depth) => new()
                 {
-                    ["category_code"] = Text(category, "category_code"),
-                    ["name_en"] = Text(category, "name_en"),
-                    ["name_ar"] = Text(category, "name_ar"),
+                    ["category_code"] = FieldText(category, "category_code"),
+                    ["name_en"] = FieldText(category, "name_en"),
+                    ["name_ar"] = FieldText(category, "name_ar"),
                     ["level"] = depth,
-                    ["children"] = depth < (max_depth ?? int.MaxValue) ? Level(Text(category, "category_code"), depth + 1) : new JsonArray()
+                    ["children"] = depth < (max_depth ?? int.MaxValue) ? Level(FieldText(category, "category_code"), depth + 1) : new JsonArray()
                 };
                 var data = root == null ? Level(null, 1) : new JsonArray(Node(store.Categories[root], 1));
                 return Results.Json(new JsonObject { ["data"] = data, ["root"] = root, ["max_depth"] = max_depth });
@@ -95,7 +95,7 @@ file static class CatalogRoutes
             var body = await ReadObject(request);
             if (body == null || !body.ContainsKey("parent_code"))
                 return Error(400, "Validation failed", ("parent_code", "is required"));
-            var parent = Text(body, "parent_code");
+            var parent = FieldText(body, "parent_code");
             lock (store.Gate)
             {
                 if (!store.Categories.TryGetValue(code, out var category))
@@ -133,7 +133,7 @@ file static class CatalogRoutes
         app.MapPost(route, async (HttpRequest request) =>
         {
             var body = await ReadObject(request);
-            var code = body == null ? null : Text(body, kind.CodeField);
+            var code = body == null ? null : FieldText(body, kind.CodeField);
             if (string.IsNullOrWhiteSpace(code))
                 return Error(400, "Validation failed", (kind.CodeField, "is required"));
             lock (store.Gate)
@@ -161,7 +161,7 @@ file static class CatalogRoutes
                 for (var index = 0; index < items.Count; index++)
                 {
                     var item = items[index] as JsonObject;
-                    var code = item == null ? null : Text(item, kind.CodeField);
+                    var code = item == null ? null : FieldText(item, kind.CodeField);
                     var problem = string.IsNullOrWhiteSpace(code)
                         ? $"{kind.CodeField} is required"
                         : ParentError(store, kind, item!) is null ? null : "parent_code does not exist";
@@ -230,7 +230,7 @@ file static class CatalogRoutes
                 {
                     if (!kind.Records.ContainsKey(code))
                         return Error(404, $"{kind.Plural} '{code}' not found");
-                    var children = kind.Records.Values.Where(c => Text(c, "parent_code") == code).ToList();
+                    var children = kind.Records.Values.Where(c => FieldText(c, "parent_code") == code).ToList();
                     var removed = cascade == true
                         ? kind.Records.Keys.Where(c => c == code || Ancestors(store, c).Contains(code)).ToList()
                         : new List<string> { code };
@@ -276,7 +276,7 @@ file static class CatalogRoutes
     /// <summary>A 400 when a category names a parent that is not stored.</summary>
     private static IResult? ParentError(Store store, CatalogKind kind, JsonObject body)
     {
-        var parent = kind.Plural == "categories" ? Text(body, "parent_code") : null;
+        var parent = kind.Plural == "categories" ? FieldText(body, "parent_code") : null;
         return parent == null || store.Categories.ContainsKey(parent)
             ? null
             : Error(400, "Validation failed", ("parent_code", $"category '{parent}' does not exist"));
@@ -291,7 +291,7 @@ file static class CatalogRoutes
         lock (store.Gate)
             return categories.Where(c =>
             {
-                var path = Ancestors(store, Text(c, "category_code")!);
+                var path = Ancestors(store, FieldText(c, "category_code")!);
                 var below = parent == null ? path.Count + 1 : path.IndexOf(parent) + 1;
                 return below > 0 && below <= (depth ?? (parent == null ? int.MaxValue : 1));
             }).ToList();
@@ -301,7 +301,7 @@ file static class CatalogRoutes
     private static List<string> Ancestors(Store store, string code)
     {
         var path = new List<string>();
-        while (store.Categories.TryGetValue(code, out var category) && Text(category, "parent_code") is { } parent && !path.Contains(parent))
+        while (store.Categories.TryGetValue(code, out var category) && FieldText(category, "parent_code") is { } parent && !path.Contains(parent))
         {
             path.Add(parent);
             code = parent;
@@ -315,14 +315,14 @@ file static class CatalogRoutes
         var products = kind.Records.TryGetValue(code, out var record) && record["products"] is JsonArray list
             ? list.Select(p => p?.ToString()).OfType<string>().ToList()
             : new List<string>();
-        products.AddRange(store.Products.Values.Where(p => kind.Refers(p, code)).Select(p => Text(p, "iv_id")).OfType<string>());
+        products.AddRange(store.Products.Values.Where(p => kind.Refers(p, code)).Select(p => FieldText(p, "iv_id")).OfType<string>());
         return products.Distinct().ToList();
     }
 
     private static JsonObject View(Store store, CatalogKind kind, JsonObject record)
     {
         var view = (JsonObject)record.DeepClone();
-        var products = Attached(store, kind, Text(record, kind.CodeField)!);
+        var products = Attached(store, kind, FieldText(record, kind.CodeField)!);
         view["products"] = new JsonArray(products.Select(p => (JsonNode)p!).ToArray());
         view["product_count"] = products.Count;
         view["has_products"] = products.Count > 0;
@@ -336,9 +336,9 @@ file static class CatalogRoutes
             return kind.Records.Values
                 .Select(r => View(store, kind, r))
                 .Where(v => string.IsNullOrEmpty(search) || new[] { kind.CodeField, "name_en", "name_ar" }
-                    .Any(f => Text(v, f)?.Contains(search, StringComparison.OrdinalIgnoreCase) == true))
+                    .Any(f => FieldText(v, f)?.Contains(search, StringComparison.OrdinalIgnoreCase) == true))
                 .Where(v => hasProducts == null || v["has_products"]!.GetValue<bool>() == hasProducts)
-                .OrderBy(v => Text(v, kind.CodeField), StringComparer.Ordinal)
+                .OrderBy(v => FieldText(v, kind.CodeField), StringComparer.Ordinal)
                 .ToList();
     }
 
@@ -357,9 +357,6 @@ file static class CatalogRoutes
             ["has_next"] = p * l < items.Count
         };
     }
-
-    private static string? Text(JsonObject node, string field) =>
-        node[field] is JsonValue value && value.TryGetValue<string>(out var text) ? text : null;
 
     private static int? Number(string? text) => int.TryParse(text, out var n) ? n : null;
 
