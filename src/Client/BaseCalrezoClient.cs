@@ -258,8 +258,15 @@ public sealed class BaseCalrezoClient : IDisposable
             _ => new CalrezoApiException(info.Message, response.StatusCode)
         };
         exception.RequestId = info.RequestId!;
-        if (exception is CalrezoApiException api && info.ErrorCode != null)
-            api.ErrorCode = info.ErrorCode;
+        if (exception is CalrezoApiException api)
+        {
+            if (info.ErrorCode != null)
+                api.ErrorCode = info.ErrorCode;
+            if (info.Details != null)
+                api.Details = info.Details!;
+        }
+        if (exception is CalrezoServerException server)
+            server.ServerDiagnostics = info.ServerDiagnostics!;
         return exception;
     }
 

@@ -37,9 +37,8 @@ namespace BridaRio.Configuration
 
         public CalrezoConfigurationBuilder WithTimeout(TimeSpan timeout)
         {
-            // The cast truncates to whole seconds, so 1.9 s becomes 1 and anything under one
-            // second becomes 0.
-            _configuration.TimeoutSeconds = (int)timeout.TotalSeconds;
+            // Rounded up to whole seconds: a timeout is never shorter than asked.
+            _configuration.TimeoutSeconds = (int)Math.Ceiling(timeout.TotalSeconds);
             return this;
         }
 

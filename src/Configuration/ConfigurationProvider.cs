@@ -25,7 +25,7 @@ namespace BridaRio.Configuration
         /// <summary>
         /// Default constructor with empty configuration data
         /// </summary>
-        public InMemoryConfiguration() : this(new Dictionary<string, string>(), "")
+        public InMemoryConfiguration() : this(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), "")
         {
         }
 
@@ -56,8 +56,7 @@ namespace BridaRio.Configuration
                 // Build full key with section path
                 var fullKey = string.IsNullOrEmpty(_path) ? key : $"{_path}:{key}";
                 
-                // Keys are matched with the dictionary's default ordinal, case-sensitive comparer,
-                // while GetChildren matches prefixes case-insensitively.
+                // Keys are matched without case, as GetChildren matches prefixes.
                 return _data.TryGetValue(fullKey, out var value) ? value : null;
             }
         }

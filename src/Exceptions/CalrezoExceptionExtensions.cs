@@ -36,6 +36,7 @@ namespace BridaRio.Exceptions
                     _ => false
                 },
                 HttpRequestException _ => true, // Network errors are often transient
+                TimeoutException _ => true, // The client's own operation timeout
                 TaskCanceledException tcEx when !tcEx.CancellationToken.IsCancellationRequested => true, // Timeout
                 _ => false
             };

@@ -34,7 +34,7 @@ namespace BridaRio.Exceptions
         /// <value>
         /// The UTC date and time when the rate limit window will reset and additional requests can be made.
         /// </value>
-        public DateTime ResetsAt => DateTime.UtcNow.Add(RetryAfter);
+        public DateTime ResetsAt => Timestamp.UtcDateTime.Add(RetryAfter);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CalrezoRateLimitException"/> class.

@@ -26,4 +26,14 @@ public sealed class ConfigurationTests
         Assert.Equal(new[] { "Calrezo:Retry:Max", "Calrezo:Retry:Delay" }, retry.GetChildren().Select(c => c.Path));
         Assert.Null(calrezo["Missing"]);
     }
+
+    [Fact]
+    public void Keys_are_found_in_any_case()
+    {
+        var config = new InMemoryConfiguration();
+        config.AddInMemory("Calrezo:BaseUrl", "http://x");
+
+        Assert.Equal("http://x", config["calrezo:baseurl"]);
+        Assert.Equal("http://x", Assert.Single(config.GetSection("calrezo").GetChildren()).Value);
+    }
 }

@@ -55,5 +55,23 @@ public sealed class ErrorMappingTests(StandInFixture server)
         var error = await Assert.ThrowsAsync<CalrezoRateLimitException>(() => client.GetUnderlyingClient().Health.GetPingAsync());
 
         Assert.InRange(error.RetryAfter, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
+        await Task.Delay(20);
+        Assert.Equal(error.Timestamp.UtcDateTime + error.RetryAfter, error.ResetsAt);
+    }
+
+    [Fact]
+    public async Task Server_diagnostics_and_meta_reach_the_exception()
+    {
+        var handler = new FaultHandler((r, call) => call == 1 ? null : new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError)
+        {
+            Content = new StringContent("{\"error\":\"bad\",\"server_diagnostics\":\"db down\",\"meta\":{\"node\":\"a\"}}")
+        });
+        using var client = await CalrezoClient.Create(server.Configuration(), new HttpClient(handler)).WithAuthenticationAsync(StandInFixture.Jwt());
+        client.WithErrorHandling(h => h.WithRetryPolicy(0, TimeSpan.Zero));
+
+        var error = await Assert.ThrowsAsync<CalrezoServerException>(() => client.GetUnderlyingClient().Health.GetPingAsync());
+
+        Assert.Equal("db down", error.ServerDiagnostics);
+        Assert.Equal("a", error.Details["node"]);
     }
 }

@@ -103,10 +103,21 @@ public sealed class TransportTests(StandInFixture server)
         var api = await ClientAsync(handler, b => b.WithTimeout(TimeSpan.FromSeconds(2)));
         var watch = Stopwatch.StartNew();
 
-        await Assert.ThrowsAsync<TimeoutException>(() => api.Health.GetPingAsync());
+        var error = await Assert.ThrowsAsync<TimeoutException>(() => api.Health.GetPingAsync());
 
         Assert.InRange(watch.Elapsed.TotalSeconds, 1.5, 3.5);
         Assert.InRange(handler.Calls, 2, 4);
+        Assert.True(error.IsTransient());
+        Assert.NotNull(error.GetRetryDelay());
+    }
+
+    [Fact]
+    public async Task A_timeout_is_rounded_up_to_whole_seconds()
+    {
+        var handler = new FaultHandler((r, call) => null, TimeSpan.FromMilliseconds(1100));
+        var api = await ClientAsync(handler, b => b.WithTimeout(TimeSpan.FromMilliseconds(1200)));
+
+        Assert.Equal("pong", (await api.Health.GetPingAsync()).Message);
     }
 
     [Fact]
