@@ -183,17 +183,15 @@ namespace BridaRio.Client
             // Basic phone cleaning
             var cleanPhone = System.Text.RegularExpressions.Regex.Replace(phone, @"[^\d+]", "");
             // A '+' anywhere in the digits marks an international number. The result keeps one
-            // leading '+' and turns every '+' into "00". For example, "+44 20 7946 0000" is
-            // cleaned to "+442079460000" and then becomes "+00442079460000".
+            // leading '+' and the digits. For example, "+44 20 7946 0000" becomes "+442079460000".
             if (cleanPhone.Contains('+'))
             {
-                // An input such as "++1" has both '+' signs expanded, giving "+00001".
-                cleanPhone = "+" + cleanPhone.Replace("+", "00");
+                // An input such as "++1" keeps a single '+', giving "+1".
+                cleanPhone = "+" + cleanPhone.Replace("+", "");
             }
             
-            // The length is checked after cleaning and any added prefix, so a leading '+' and "00"
-            // count toward the 10. Only the digits and '+' survive cleaning, so "(555) 123-4567"
-            // leaves 10 digits and passes.
+            // The length is checked on what is stored, so a leading '+' counts toward the 10. Only
+            // the digits and '+' survive cleaning, so "(555) 123-4567" leaves 10 digits and passes.
             if (cleanPhone.Length < 10)
                 throw new ArgumentException("Phone number must have at least 10 digits", nameof(phone));
             
@@ -399,7 +397,7 @@ namespace BridaRio.Client
             var cleanPhone = System.Text.RegularExpressions.Regex.Replace(phone, @"[^\d+]", "");
             if (cleanPhone.Contains('+'))
             {
-                cleanPhone = "+" + cleanPhone.Replace("+", "00");
+                cleanPhone = "+" + cleanPhone.Replace("+", "");
             }
             
             _phone = cleanPhone;
@@ -513,7 +511,9 @@ namespace BridaRio.Client
                 Status = _status ?? current.Status,
                 Type = _type ?? current.Type,
                 Birthdate = _birthdate ?? current.Birthdate,
-                Gender = _gender ?? current.Gender
+                Gender = _gender ?? current.Gender,
+                // Null leaves group_ids out of the body, so the customer's groups are kept.
+                GroupIds = null!
             };
 
             return await _service.UpdateAsync(_customerId, request, cancellationToken).ConfigureAwait(false);

@@ -267,8 +267,10 @@ namespace BridaRio.Client
             catch (OperationCanceledException)
             {
                 _logger?.LogWarning("Customer streaming operation was cancelled");
-                // Cancellation gives an empty stream here, so ProcessAllAsync sees no items rather
-                // than an exception.
+                // The caller's cancellation passes on, so ProcessAllAsync records it in the
+                // result; only the five-minute limit ends the stream empty here.
+                if (cancellationToken.IsCancellationRequested)
+                    throw;
                 yield break;
             }
             catch (Exception ex)

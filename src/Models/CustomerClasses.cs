@@ -140,8 +140,7 @@ namespace BridaRio.Models
         public string City
         {
             get => _city;
-            // City, State and Country are stored in title case, so "  new YORK " is stored as "New
-            // York".
+            // City and State are stored in title case, so "  new YORK " is stored as "New York".
             set => _city = NormalizeLocationName(value);
         }
 
@@ -160,7 +159,8 @@ namespace BridaRio.Models
         public string Country
         {
             get => _country;
-            set => _country = NormalizeLocationName(value);
+            // The ISO 3166-1 alpha-2 code is kept in upper case, so "sa" is stored as "SA".
+            set => _country = NormalizeAddressLine(value).ToUpperInvariant();
         }
 
         [JsonProperty("is_default")]

@@ -63,7 +63,7 @@ namespace BridaRio.Services
             {
                 // This is thrown outside the try block, so validation failures are not recorded as
                 // failures and are not logged by LogError.
-                throw new CustomerValidationException($"Invalid customer request: {string.Join(", ", validationErrors)}");
+                throw new CustomerValidationException($"Invalid customer request: {string.Join(", ", validationErrors)}", validationErrors);
             }
 
             // The wait comes after validation so invalid requests never take a slot. If
@@ -137,7 +137,7 @@ namespace BridaRio.Services
             // Validate request
             if (!ValidateCustomerRequest(request, out var validationErrors))
             {
-                throw new CustomerValidationException($"Invalid customer request: {string.Join(", ", validationErrors)}");
+                throw new CustomerValidationException($"Invalid customer request: {string.Join(", ", validationErrors)}", validationErrors);
             }
 
             // As in CreateAsync, the slot is taken only after the ID, null and validation checks
@@ -774,10 +774,9 @@ namespace BridaRio.Services
             // Handle international format
             if (normalized.Contains('+'))
             {
-                // Every plus sign is replaced by "00" and a single plus is prefixed. So
-                // "+15551234567" becomes "+0015551234567", and a plus anywhere in the input
-                // triggers the same rewrite.
-                normalized = "+" + normalized.Replace("+", "00");
+                // One leading plus is kept before the digits, so "+1 555 123 4567" becomes
+                // "+15551234567", and a plus anywhere in the input triggers the same rewrite.
+                normalized = "+" + normalized.Replace("+", "");
             }
 
             return normalized;

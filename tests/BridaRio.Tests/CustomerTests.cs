@@ -124,6 +124,23 @@ public sealed class CustomerTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task International_phone_keeps_one_plus_and_the_digits_on_create_update_and_lookup()
+    {
+        using var client = await server.ClientAsync();
+        var service = client.GetUnderlyingClient().Customers;
+        var tag = Tag();
+        var n = Random.Shared.Next(1000000, 9999999);
+        var built = await client.Customers().Create().WithName("Sa", "Ud" + tag).WithEmail($"sa{tag}@example.com")
+            .WithPhone($"+966 55 {n}").ExecuteAsync();
+        var updated = await client.Customers().Update(built.Id).WithPhone($"+966 (50) {n}").ExecuteAsync();
+        var typed = await service.CreateAsync(new CustomerRequest("Ha", "Ud" + tag) { Email = $"ha{tag}@example.com", Phone = $"+96651{n}" });
+
+        Assert.Equal(($"+96655{n}", $"+96650{n}"), (built.Phone, updated.Phone));
+        Assert.Equal(typed.Id, (await service.LookupByPhoneAsync($"+96651{n}"))?.Id);
+        Assert.Throws<ArgumentException>(() => client.Customers().Create().WithPhone("+1 234 567 8"));
+    }
+
+    [Fact]
     public async Task Stream_processes_every_page_and_list_all_stops_at_the_last_page()
     {
         using var client = await server.ClientAsync();
@@ -140,6 +157,16 @@ public sealed class CustomerTests(StandInFixture server)
         Assert.Equal((2, 0, false), (result.ProcessedCount, result.ErrorCount, result.WasCancelled));
         Assert.Equal(new[] { "Al", "Ed" }, seen.OrderBy(n => n));
         Assert.Equal(new[] { "Al", "Di", "Ed" }, all.Select(c => c.FirstName));
+    }
+
+    [Fact]
+    public async Task Cancelled_stream_is_reported_as_cancelled()
+    {
+        using var client = await server.ClientAsync();
+
+        var result = await client.Customers().Stream().Process(_ => Task.CompletedTask).ProcessAllAsync(new CancellationToken(true));
+
+        Assert.Equal((0, true), (result.ProcessedCount, result.WasCancelled));
     }
 
     [Fact]
@@ -164,6 +191,18 @@ public sealed class CustomerTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Address_country_reads_back_as_an_upper_case_code()
+    {
+        using var client = await server.ClientAsync();
+        var customer = await CreateAsync(client.GetUnderlyingClient().Customers, Tag());
+
+        var address = await client.Customers().ForCustomer(customer.Id).CreateAddress().WithLabel("home")
+            .WithAddress("1 King Rd").InLocation("riyadh", "riyadh region").InCountry("SA").ExecuteAsync();
+
+        Assert.Equal(("SA", "1 King Rd, Riyadh, Riyadh Region, SA"), (address.Country, address.FullAddress));
+    }
+
+    [Fact]
     public async Task Groups_are_created_listed_updated_and_deleted_with_customer_counts()
     {
         using var client = await server.ClientAsync();
@@ -184,6 +223,20 @@ public sealed class CustomerTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Update_builder_keeps_the_customers_groups()
+    {
+        using var client = await server.ClientAsync();
+        var groups = client.Customers().Groups();
+        var tag = Tag();
+        var group = await groups.Create().WithName("Keep " + tag).ExecuteAsync();
+        var customer = await CreateAsync(client.GetUnderlyingClient().Customers, tag, groups: new List<string> { group.Id });
+
+        await client.Customers().Update(customer.Id).Deactivate().ExecuteAsync();
+
+        Assert.Equal(1, (await groups.List().Take(100).ExecuteAsync()).Data.Single(g => g.Id == group.Id).CustomerCount);
+    }
+
+    [Fact]
     public async Task Invalid_input_is_refused_before_any_request()
     {
         using var client = await server.ClientAsync();
@@ -200,6 +253,20 @@ public sealed class CustomerTests(StandInFixture server)
             client.Customers().Search().WithStatuses("gone").CreatedBetween(DateTime.UtcNow, DateTime.UtcNow.AddDays(-1)).ExecuteAsync());
         Assert.Throws<ArgumentException>(() => client.Customers().Create().WithPhone("555-12"));
         await Assert.ThrowsAsync<InvalidOperationException>(() => client.Customers().Create().WithName("A", "B").ExecuteAsync());
+    }
+
+    [Fact]
+    public async Task Refused_create_and_update_hand_their_errors_to_the_exception()
+    {
+        using var client = await server.ClientAsync();
+        var service = client.GetUnderlyingClient().Customers;
+        var request = new CustomerRequest("A", "") { Email = "no-at", Phone = "5551234567" };
+
+        var created = await Assert.ThrowsAsync<CustomerValidationException>(() => service.CreateAsync(request));
+        var updated = await Assert.ThrowsAsync<CustomerValidationException>(() => service.UpdateAsync(Guid.NewGuid().ToString(), request));
+
+        Assert.Equal(new[] { "Last name is required", "Invalid email format" }, created.Errors);
+        Assert.Equal(created.Errors, updated.Errors);
     }
 
     [Fact]
