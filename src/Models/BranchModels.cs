@@ -530,9 +530,12 @@ namespace BridaRio.Models
         /// </summary>
         public T Build()
         {
+            // Each Build reports only the errors of the request as it is now.
+            _validationErrors.Clear();
+
             // Perform validation
             var validationContext = new ValidationContext(_request);
-            // Receives attribute results from TryValidateObject.
+            // Receives attribute results from TryValidateObject, and the custom ones when those pass.
             var results = new List<ValidationResult>();
 
             // Standard validation
@@ -544,9 +547,10 @@ namespace BridaRio.Models
             }
 
             // Custom validation
-            var customResults = _request.Validate(validationContext).ToList();
-            // The custom rules are run again explicitly and their results are appended to any
-            // attribute errors.
+            // The validator runs the custom rules itself only when every attribute passes, so only
+            // the custom results it has not already reported are appended.
+            var customResults = _request.Validate(validationContext)
+                .Where(c => results.All(r => r.ErrorMessage != c.ErrorMessage)).ToList();
             if (customResults.Count > 0)
             {
                 _validationErrors.AddRange(customResults);
@@ -926,8 +930,8 @@ namespace BridaRio.Models
                 hash = hash * 23 + (Search?.GetHashCode() ?? 0);
                 hash = hash * 23 + (NearLat?.GetHashCode() ?? 0);
                 hash = hash * 23 + (NearLon?.GetHashCode() ?? 0);
-                // Hashes the exact double; Equals above compares it with a tolerance.
-                hash = hash * 23 + RadiusKm.GetHashCode();
+                // RadiusKm is left out: Equals compares it with a tolerance, so requests it calls
+                // equal must hash alike.
                 return hash;
             }
         }

@@ -30,10 +30,8 @@ namespace BridaRio.Models
             if (string.IsNullOrWhiteSpace(genericCode))
                 throw new ArgumentException("Generic code cannot be empty or whitespace.", nameof(genericCode));
             
-            // The constructor stores the code as given, while the setter trims and upper-cases it.
-            // So "abc" passed here stays "abc", but "abc" assigned through GenericCode becomes
-            // "ABC".
-            _genericCode = genericCode;
+            // Trimmed and upper-cased as the setter does, so "abc" is stored as "ABC" either way.
+            _genericCode = genericCode.Trim().ToUpperInvariant();
         }
 
         /// <summary>
@@ -174,8 +172,6 @@ namespace BridaRio.Models
         /// <exception cref="ArgumentException">Thrown when genericCode is empty or whitespace</exception>
         public static GenericRequest Create(string genericCode, string nameEn = null, string nameAr = null)
         {
-            // The object initializer runs after the constructor, so the code keeps its original
-            // casing here.
             var request = new GenericRequest(genericCode)
             {
                 NameEn = nameEn,

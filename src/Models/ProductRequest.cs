@@ -15,15 +15,9 @@ namespace BridaRio.Models
         /// The ID is trimmed and non-blank once set through the constructor or the setter.
         /// </summary>
         private string _ivId;
-        /// <summary>
-        /// The three lists are lazily created, so their getters never return null.
-        /// </summary>
-        private List<string> _secondaryImagesUrls;
-        private List<string> _relatedSkus;
-        private List<string> _generics;
 
         /// <summary>
-        /// The constructor stores ivId untrimmed, unlike the setter, so " A1 " is kept as is.
+        /// The constructor trims ivId as the setter does, so " A1 " is stored as "A1".
         /// </summary>
         public ProductRequest(string ivId)
         {
@@ -31,7 +25,7 @@ namespace BridaRio.Models
                 throw new ArgumentNullException(nameof(ivId));
             if (string.IsNullOrWhiteSpace(ivId))
                 throw new ArgumentException("Internal Vendor ID cannot be empty or whitespace.", nameof(ivId));
-            _ivId = ivId;
+            _ivId = ivId.Trim();
         }
 
         /// <summary>
@@ -210,36 +204,19 @@ namespace BridaRio.Models
         /// Additional product image URLs
         /// </summary>
         [JsonProperty("secondary_images_urls")]
-        public List<string> SecondaryImagesUrls
-        {
-            // Created on first read, so validation and serialization see an empty list, never
-            // null.
-            get => _secondaryImagesUrls ?? (_secondaryImagesUrls = new List<string>());
-            // A JSON null or a null assignment becomes an empty list.
-            set => _secondaryImagesUrls = value ?? new List<string>();
-        }
+        public List<string> SecondaryImagesUrls { get; set; }
 
         /// <summary>
         /// Related product SKUs
         /// </summary>
         [JsonProperty("related_skus")]
-        public List<string> RelatedSkus
-        {
-            // Created on first read, so the getter never returns null.
-            get => _relatedSkus ?? (_relatedSkus = new List<string>());
-            set => _relatedSkus = value ?? new List<string>();
-        }
+        public List<string> RelatedSkus { get; set; }
 
         /// <summary>
         /// Generic medicines array
         /// </summary>
         [JsonProperty("generics")]
-        public List<string> Generics
-        {
-            // Created on first read, so the getter never returns null.
-            get => _generics ?? (_generics = new List<string>());
-            set => _generics = value ?? new List<string>();
-        }
+        public List<string> Generics { get; set; }
 
         /// <summary>
         /// Generic medicine name

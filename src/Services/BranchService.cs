@@ -139,10 +139,7 @@ namespace BridaRio.Services
             using var operation = StartOperation(nameof(GetByIvIdAsync));
             operation.SetTag("branch.iv_id", ivId);
 
-            // Every path that waits on the limiter releases it in the matching finally.
-            // Cancellation while waiting throws before the try, so no release happens.
-            await _operationLimiter.WaitAsync(cancellationToken).ConfigureAwait(false);
-
+            // Reads take no limiter slot, so create and update can read back while holding theirs.
             try
             {
                 // The id is escaped so characters such as '/' or '?' stay inside one path segment.
@@ -159,10 +156,6 @@ namespace BridaRio.Services
                 operation.SetError(ex);
                 _logger?.LogError(ex, "Failed to get branch {BranchId}", ivId);
                 throw EnhanceException(ex, nameof(GetByIvIdAsync), ivId);
-            }
-            finally
-            {
-                _operationLimiter.Release();
             }
         }
 
@@ -389,8 +382,7 @@ namespace BridaRio.Services
         #region Private Methods
 
         /// <summary>
-        /// This holds one limiter slot and then calls GetByIvIdAsync, which takes a second slot.
-        /// One create therefore occupies two of the ten slots until the GET finishes.
+        /// This holds one limiter slot until the follow-up GetByIvIdAsync, which takes none, finishes.
         /// </summary>
         private async Task<BranchResponse> ExecuteCreateWithResilienceAsync(
             BranchMultipartRequest request,
@@ -401,6 +393,8 @@ namespace BridaRio.Services
             try
             {
                 var stopwatch = Stopwatch.StartNew();
+                // Taken before sending, as the multipart content closes the image streams.
+                var totalSize = CalculateTotalSize(request);
 
                 // Execute multipart POST request
                 var createResponse = await _client.ExecuteMultipartRequestAsync<BranchCreateResponse>(
@@ -417,7 +411,7 @@ namespace BridaRio.Services
                     createResponse.Data.IvId,
                     stopwatch.ElapsedMilliseconds,
                     CountImages(request),
-                    CalculateTotalSize(request) / 1024);
+                    totalSize / 1024);
 
                 // Get created branch with full data after create
                 return await GetByIvIdAsync(createResponse.Data.IvId, cancellationToken).ConfigureAwait(false);
@@ -429,7 +423,7 @@ namespace BridaRio.Services
         }
 
         /// <summary>
-        /// As with create, the slot is held while GetByIvIdAsync takes another, and the follow-up
+        /// As with create, the slot is held through the follow-up GetByIvIdAsync, and the follow-up
         /// GET is counted as a separate operation.
         /// </summary>
         private async Task<BranchResponse> ExecuteUpdateWithResilienceAsync(

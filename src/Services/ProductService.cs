@@ -171,7 +171,7 @@ namespace BridaRio.Services
             await _operationLimiter.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                ValidateProductRequest(request);
+                ValidateProductRequest(request, isUpdate: true);
 
                 // Ensure the IV ID in request matches the URL parameter
                 request.IvId = ivId;
@@ -509,11 +509,12 @@ namespace BridaRio.Services
         }
 
         /// <summary>
-        /// Validates a product create request parameters.
+        /// Validates a product create or update request parameters.
         /// </summary>
         /// <param name="request">The request to validate.</param>
+        /// <param name="isUpdate">On update the names are checked only when they are sent.</param>
         /// <exception cref="CalrezoValidationException">Thrown when request is invalid.</exception>
-        private static void ValidateProductRequest(ProductRequest request)
+        private static void ValidateProductRequest(ProductRequest request, bool isUpdate = false)
         {
             // All rule failures are gathered so that one exception reports every problem, joined
             // by "; ".
@@ -522,10 +523,10 @@ namespace BridaRio.Services
             if (string.IsNullOrWhiteSpace(request.IvId))
                 validationErrors.Add("Product IV ID is required");
 
-            if (string.IsNullOrWhiteSpace(request.NameEn))
+            if ((!isUpdate || request.NameEn != null) && string.IsNullOrWhiteSpace(request.NameEn))
                 validationErrors.Add("English name is required");
 
-            if (string.IsNullOrWhiteSpace(request.NameAr))
+            if ((!isUpdate || request.NameAr != null) && string.IsNullOrWhiteSpace(request.NameAr))
                 validationErrors.Add("Arabic name is required");
 
             // Zero is accepted; only negative prices are rejected.

@@ -51,16 +51,20 @@ namespace BridaRio.Services
         }
 
         /// Get the status of a specific async job
-        /// Performs a single status request, the same as GetJobAsync.
+        /// Reads the job again, waiting between reads, until it is completed, failed or cancelled.
         /// Job ID returned from an async operation
         /// Cancellation token for the operation
         /// Job status information including state and result if completed
         /// Job ID is null or empty
-        public Task<QueueJobStatusResponse> PollJobAsync(string id, CancellationToken cancellationToken = default)
+        public async Task<QueueJobStatusResponse> PollJobAsync(string id, CancellationToken cancellationToken = default)
         {
-            // No retry or wait loop happens here; callers must repeat the call themselves until
-            // the job reaches a final state.
-            return GetJobAsync(id, cancellationToken);
+            var job = await GetJobAsync(id, cancellationToken).ConfigureAwait(false);
+            while (job.Status != "completed" && job.Status != "failed" && job.Status != "cancelled")
+            {
+                await Task.Delay(100, cancellationToken).ConfigureAwait(false);
+                job = await GetJobAsync(id, cancellationToken).ConfigureAwait(false);
+            }
+            return job;
         }
 
         /// Get queue metrics and current state

@@ -147,8 +147,8 @@ public static partial class StandIn
     }
 
     /// <summary>
-    /// Runs the POST as a queued job: the endpoint's own answer becomes the job's result, and the
-    /// caller gets 202 with the job to poll.
+    /// Runs the POST as a queued job: the endpoint's own answer becomes the job's result a moment
+    /// later, and the caller gets 202 with the job to poll.
     /// </summary>
     private static async Task RunAsJob(HttpContext context, RequestDelegate next, Store store)
     {
@@ -176,15 +176,19 @@ public static partial class StandIn
         var text = Encoding.UTF8.GetString(buffer.ToArray());
         JsonNode? result = null;
         try { result = text.Length > 0 ? JsonNode.Parse(text) : null; } catch (JsonException) { result = text; }
-        var failed = context.Response.StatusCode >= 400;
-        lock (store.Gate)
+        var status = context.Response.StatusCode;
+        // The job finishes a moment after it was accepted, as a queue's would.
+        _ = Task.Delay(200).ContinueWith(_ =>
         {
-            job["status"] = failed ? "failed" : "completed";
-            job["completed_at"] = Now();
-            job["result"] = result is JsonObject ? result : new JsonObject { ["value"] = result };
-            if (failed)
-                job["error"] = result?["error"]?.GetValue<string>() ?? $"status {context.Response.StatusCode}";
-        }
+            lock (store.Gate)
+            {
+                job["status"] = status >= 400 ? "failed" : "completed";
+                job["completed_at"] = Now();
+                job["result"] = result is JsonObject ? result : new JsonObject { ["value"] = result };
+                if (status >= 400)
+                    job["error"] = result?["error"]?.GetValue<string>() ?? $"status {status}";
+            }
+        });
         context.Response.Clear();
         context.Response.StatusCode = 202;
         await context.Response.WriteAsJsonAsync(new JsonObject

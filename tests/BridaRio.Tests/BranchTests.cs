@@ -78,6 +78,58 @@ public sealed class BranchTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Ten_creates_at_once_all_finish()
+    {
+        using var client = await server.ClientAsync();
+        var ids = Enumerable.Range(0, 10).Select(_ => NewId()).ToList();
+
+        var created = await Task.WhenAll(ids.Select(id => client.GetUnderlyingClient().Branches.CreateAsync(new BranchRequest
+        {
+            IvId = id, NameEn = "Rush", NameAr = "زحمة", Location = new Location { Lat = 24.7, Lon = 46.7 }
+        }))).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal(ids, created.Select(b => b.IvId));
+    }
+
+    [Fact]
+    public async Task Create_with_images_logs_their_size_when_a_logger_is_set()
+    {
+        var logger = new ListLogger();
+        var configuration = server.Configuration();
+        configuration.Logger = logger;
+        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        var ivId = NewId();
+
+        using var builder = client.Branches().Create().WithId(ivId).WithName("Lit", "مضاء").AtLocation(24.7, 46.7)
+            .WithImageFiles(Png("hero.png", 3072));
+        var branch = await builder.ExecuteAsync();
+
+        Assert.EndsWith("/hero.png?size=3072", branch.HeroImage);
+        Assert.Contains(logger.Lines, l => l.StartsWith($"Successfully created branch {ivId}") && l.EndsWith("Images: 1, Size: 3KB"));
+    }
+
+    [Fact]
+    public void List_requests_equal_within_the_radius_tolerance_hash_alike()
+    {
+        var set = new HashSet<BranchListRequest> { new() { RadiusKm = 10.0 }, new() { RadiusKm = 10.0005 } };
+
+        Assert.Single(set);
+    }
+
+    [Fact]
+    public void Request_builder_reports_each_error_once_and_forgets_fixed_ones()
+    {
+        var builder = new BranchRequestBuilder<BranchRequest>().WithIvId("b1").WithNameEn("One").WithNameAr("واحد")
+            .WithLocation(1, 1).WithWorkingHours(new WorkingHours { Monday = new DaySchedule { Open = "09:00" } });
+
+        var error = Assert.Throws<CalrezoValidationException>(() => builder.Build());
+        builder.WithWorkingHours(new WorkingHours { Monday = new DaySchedule { Open = "09:00", Close = "17:00" } });
+
+        Assert.Equal("Branch request validation failed: Monday must have both open and close times if not closed", error.Message);
+        Assert.Equal("17:00", builder.Build().WorkingHours.Monday.Close);
+    }
+
+    [Fact]
     public async Task Fluent_update_keeps_current_fields_and_replaces_images()
     {
         using var client = await server.ClientAsync();

@@ -58,6 +58,38 @@ public sealed class ProductTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Partial_update_needs_no_names_and_keeps_unsent_lists()
+    {
+        using var client = await server.ClientAsync();
+        var request = new ProductRequest(NewId("partial"))
+        {
+            NameEn = "Jam", NameAr = "مربى", SecondaryImagesUrls = ["https://img.test/x.png"], RelatedSkus = ["S1"], Generics = ["G1"]
+        };
+        await client.GetUnderlyingClient().Products.CreateAsync(request);
+
+        var updated = await client.Products().Update(request.IvId).WithPrice(45).ExecuteAsync();
+        var blank = await Assert.ThrowsAsync<CalrezoValidationException>(() => client.Products().Update(request.IvId).WithName(" ").ExecuteAsync());
+
+        Assert.Equal((45d, "Jam"), (updated.AveragePrice, updated.NameEn));
+        Assert.Equal(["https://img.test/x.png", "S1", "G1"], updated.SecondaryImagesUrls.Concat(updated.RelatedSkus).Concat(updated.Generics));
+        Assert.Equal("Product validation failed: English name is required", blank.Message);
+    }
+
+    [Fact]
+    public async Task Constructors_normalise_ids_as_their_setters_do()
+    {
+        using var client = await server.ClientAsync();
+        var api = client.GetUnderlyingClient();
+        var (ivId, code) = (NewId("ctor"), "gen" + Guid.NewGuid().ToString("N")[..8]);
+
+        await api.Products.CreateAsync(new ProductRequest($" {ivId} ") { NameEn = "Tea", NameAr = "شاي" });
+        await api.PublicApi.PostV1GenericsAsync(GenericRequest.Create(code, "Paracetamol"));
+
+        Assert.Equal(ivId, (await api.Products.GetByIvIdAsync(ivId)).IvId);
+        Assert.Equal("Paracetamol", (string)(await api.PublicApi.GetGenericsCodeAsync(code.ToUpperInvariant()))["name_en"]!);
+    }
+
+    [Fact]
     public async Task Delete_removes_the_product_and_an_unknown_one_is_not_found()
     {
         using var client = await server.ClientAsync();

@@ -28,14 +28,15 @@ public sealed class RawAuthTests(StandInFixture server)
     [Fact]
     public async Task Resilient_code_is_generated_as_a_job_then_revoked()
     {
-        var raw = (await server.ClientAsync()).GetUnderlyingClient().PublicApi;
+        var api = (await server.ClientAsync()).GetUnderlyingClient();
+        var raw = api.PublicApi;
 
         var accepted = await raw.PostResilientGenerateAsync(new { clientId = "till-7" });
-        var job = await raw.GetV1JobsAsync(accepted.Value<string>("job_id")!);
-        var code = job["result"]!.Value<string>("code");
+        var job = await api.Queue.PollJobAsync(accepted.Value<string>("job_id")!);
+        var code = (string)job.Result["code"];
         var revoked = await raw.PostResilientRevokeAsync(new { code });
 
-        Assert.Equal("till-7", job["result"]!.Value<string>("client_id"));
+        Assert.Equal("till-7", job.Result["client_id"]);
         Assert.True(revoked.Value<bool>("revoked"));
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => raw.PostResilientRevokeAsync(new { code }));
     }

@@ -59,10 +59,10 @@ public sealed class RawResourceTests(StandInFixture server)
 
         var accepted = await client.GetUnderlyingClient().Queue.EnqueueAsync("/api/v1/skus/bulk",
             new { skus = new[] { new { ivId, branchIvId = "raw-b", productIvId = "p", price = 2.5 } } });
-        var job = await client.GetUnderlyingClient().PublicApi.GetV1JobsAsync(accepted.JobId);
+        var job = await client.GetUnderlyingClient().Queue.PollJobAsync(accepted.JobId);
 
-        Assert.Equal("completed", job.Value<string>("status"));
-        Assert.Equal(1, job["result"]!["data"]!.Value<int>("created"));
+        Assert.Equal("completed", job.Status);
+        Assert.Equal(1, ((JObject)job.Result["data"]).Value<int>("created"));
         Assert.Equal(2.5, (await client.GetUnderlyingClient().PublicApi.GetSkusIvAsync(ivId, "raw-b")).Value<double>("price"));
     }
 

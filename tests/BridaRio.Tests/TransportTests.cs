@@ -143,7 +143,7 @@ public sealed class TransportTests(StandInFixture server)
         var before = await api.Queue.GetMetricsAsync();
 
         var accepted = await api.Queue.EnqueueAsync("/api/v1/auth/login", new { token = StandInFixture.Jwt("queued") });
-        var job = await api.Queue.GetJobAsync(accepted.JobId);
+        var job = await api.Queue.PollJobAsync(accepted.JobId);
         var after = await api.Queue.GetMetricsAsync();
 
         Assert.Equal("pending", accepted.Status);
