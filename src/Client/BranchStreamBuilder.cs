@@ -310,25 +310,32 @@ public sealed class BranchStreamBuilder
         try
         {
             // The timeout covers all processors of one item together. The token goes to the
-            // resilience policy; the processor delegate itself receives no token.
+            // resilience policy; the processor delegate itself receives no token, so running past
+            // the timeout records a TimeoutException for this branch while they are left to finish.
             using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             cts.CancelAfter(_processTimeout);
 
-            foreach (var processor in _processors)
+            async Task RunProcessorsAsync()
             {
-                await _resiliencePolicy.ExecuteAsync(
-                    async ct =>
-                    {
-                        await processor(branch).ConfigureAwait(false);
-                        return true;
-                    },
-                    cts.Token,
-                    new ResilienceContext
-                    {
-                        OperationKey = $"branch_process_{branch.IvId}",
-                        Metadata = _metadata
-                    }).ConfigureAwait(false);
+                foreach (var processor in _processors)
+                {
+                    await _resiliencePolicy.ExecuteAsync(
+                        async ct =>
+                        {
+                            await processor(branch).ConfigureAwait(false);
+                            return true;
+                        },
+                        cts.Token,
+                        new ResilienceContext
+                        {
+                            OperationKey = $"branch_process_{branch.IvId}",
+                            Metadata = _metadata
+                        }).ConfigureAwait(false);
+                }
             }
+
+            await RequestDeadline.WaitAsync(RunProcessorsAsync(), cts.Token, cancellationToken,
+                $"Processing branch {branch.IvId} timed out after {_processTimeout}").ConfigureAwait(false);
 
             result.RecordSuccess(branch);
         }

@@ -203,14 +203,21 @@ namespace BridaRio.Client
             try
             {
                 using var itemCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                // The item token gets this deadline, but it is not passed to the processors.
+                // The processors take no token, so running past this deadline records a
+                // TimeoutException for this customer while they are left to finish.
                 itemCts.CancelAfter(_processTimeout);
 
-                foreach (var processor in _processors)
+                async Task RunProcessorsAsync()
                 {
-                    // If a processor throws, the later processors are skipped for this customer.
-                    await processor(customer).ConfigureAwait(false);
+                    foreach (var processor in _processors)
+                    {
+                        // If a processor throws, the later processors are skipped for this customer.
+                        await processor(customer).ConfigureAwait(false);
+                    }
                 }
+
+                await RequestDeadline.WaitAsync(RunProcessorsAsync(), itemCts.Token, cancellationToken,
+                    $"Processing customer {customer.Id} timed out after {_processTimeout}").ConfigureAwait(false);
 
                 result.RecordSuccess(customer);
             }

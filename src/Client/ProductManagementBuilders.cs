@@ -911,10 +911,18 @@ namespace BridaRio.Client
                 // Processors run one after another, in the order they were registered. The first
                 // one that throws skips the rest for this product and records the product as an
                 // error, not a success.
-                foreach (var processor in _processors)
+                async Task RunProcessorsAsync()
                 {
-                    await processor(product).ConfigureAwait(false);
+                    foreach (var processor in _processors)
+                    {
+                        await processor(product).ConfigureAwait(false);
+                    }
                 }
+
+                // The processors take no token, so running past the timeout records a
+                // TimeoutException for this product while they are left to finish.
+                await RequestDeadline.WaitAsync(RunProcessorsAsync(), cts.Token, cancellationToken,
+                    $"Processing product {product.IvId} timed out after {_processTimeout}").ConfigureAwait(false);
 
                 result.RecordSuccess(product);
             }

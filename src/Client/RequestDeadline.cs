@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace BridaRio.Client;
 
@@ -20,5 +21,21 @@ internal static class RequestDeadline
         // separately.
         source.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
         return source;
+    }
+
+    /// <summary>
+    /// Awaits work that takes no token until the deadline fires: the caller's cancellation is
+    /// thrown as cancellation, otherwise a TimeoutException with the given message; the work is
+    /// left running either way.
+    /// </summary>
+    internal static async Task WaitAsync(Task work, CancellationToken deadline, CancellationToken caller, string timeoutMessage)
+    {
+        if (await Task.WhenAny(work, Task.Delay(Timeout.Infinite, deadline)).ConfigureAwait(false) != work)
+        {
+            caller.ThrowIfCancellationRequested();
+            throw new TimeoutException(timeoutMessage);
+        }
+
+        await work.ConfigureAwait(false);
     }
 }

@@ -122,8 +122,8 @@ public sealed class ServiceCollection : List<ServiceDescriptor>, IServiceCollect
     }
 
     /// <summary>
-    /// Registered as a singleton IHostedService; since only the last descriptor per type resolves,
-    /// GetService returns just the last hosted service added.
+    /// Registered as a singleton IHostedService; GetService returns just the last hosted service
+    /// added, GetServices all of them.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public IServiceCollection AddHostedService<THostedService>() where THostedService : class, IHostedService

@@ -22,7 +22,7 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
     /// afterwards are not seen.
     /// </summary>
     private readonly Dictionary<Type, ServiceDescriptor[]> _services;
-    private readonly Dictionary<Type, object> _singletonInstances;
+    private readonly Dictionary<(Type, int), object> _singletonInstances;
     private readonly ServiceProviderOptions _options;
     private readonly ReaderWriterLockSlim _lock;
     private volatile bool _disposed;
@@ -35,7 +35,7 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
         _services = serviceDescriptors
             .GroupBy(d => d.ServiceType)
             .ToDictionary(g => g.Key, g => g.ToArray());
-        _singletonInstances = new Dictionary<Type, object>();
+        _singletonInstances = new Dictionary<(Type, int), object>();
         // Recursion is allowed because creating a singleton under the write lock may resolve other
         // singletons on the same thread.
         _lock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
@@ -58,15 +58,30 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
         // into an exception.
         if (!_services.TryGetValue(serviceType, out var descriptors) || descriptors.Length == 0)
         {
-            return null;
+            // An IEnumerable<T> not registered itself gives every registration of T, in order.
+            if (!serviceType.IsGenericType || serviceType.GetGenericTypeDefinition() != typeof(IEnumerable<>))
+                return null;
+
+            var itemType = serviceType.GetGenericArguments()[0];
+            _services.TryGetValue(itemType, out var items);
+            var all = Array.CreateInstance(itemType, items?.Length ?? 0);
+            for (var i = 0; i < all.Length; i++)
+                all.SetValue(Resolve(items![i], i), i);
+            return all;
         }
 
         // Last registration wins, e.g. two registrations for a type resolve to the second.
-        var descriptor = descriptors[descriptors.Length - 1];
+        return Resolve(descriptors[descriptors.Length - 1], descriptors.Length - 1);
+    }
 
+    /// <summary>
+    /// The index is the registration's position among those of its service type.
+    /// </summary>
+    private object Resolve(ServiceDescriptor descriptor, int index)
+    {
         return descriptor.Lifetime switch
         {
-            ServiceLifetime.Singleton => GetSingleton(descriptor),
+            ServiceLifetime.Singleton => GetSingleton(descriptor, index),
             ServiceLifetime.Transient => CreateInstance(descriptor),
             ServiceLifetime.Scoped => throw new NotSupportedException("Scoped services require a scope"),
             _ => throw new InvalidOperationException($"Unknown service lifetime: {descriptor.Lifetime}")
@@ -93,8 +108,7 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public IEnumerable<T> GetServices<T>() where T : class
     {
-        // Falls back to an empty sequence because IEnumerable<T> resolves only if it was
-        // registered itself.
+        // Every registration of T, or the IEnumerable<T> registered itself.
         return GetService<IEnumerable<T>>() ?? Array.Empty<T>();
     }
 
@@ -102,12 +116,12 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
     /// Double-checked: a read-locked lookup first, then a recheck under the write lock so two
     /// threads never create the same singleton twice.
     /// </summary>
-    private object GetSingleton(ServiceDescriptor descriptor)
+    private object GetSingleton(ServiceDescriptor descriptor, int index)
     {
         _lock.EnterReadLock();
         try
         {
-            if (_singletonInstances.TryGetValue(descriptor.ServiceType, out var instance))
+            if (_singletonInstances.TryGetValue((descriptor.ServiceType, index), out var instance))
             {
                 return instance;
             }
@@ -120,14 +134,14 @@ internal sealed class ServiceProvider : IServiceProvider, IDisposable
         _lock.EnterWriteLock();
         try
         {
-            if (_singletonInstances.TryGetValue(descriptor.ServiceType, out var instance))
+            if (_singletonInstances.TryGetValue((descriptor.ServiceType, index), out var instance))
             {
                 return instance;
             }
 
             instance = CreateInstance(descriptor);
-            // Cached by service type, so one instance is shared per service type.
-            _singletonInstances[descriptor.ServiceType] = instance;
+            // Cached per registration, so two singleton registrations of a type stay two instances.
+            _singletonInstances[(descriptor.ServiceType, index)] = instance;
             return instance;
         }
         finally

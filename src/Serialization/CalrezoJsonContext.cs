@@ -138,8 +138,6 @@ namespace BridaRio.Serialization
             }
             catch (Exception ex)
             {
-                // An error thrown in Strict mode can be counted twice: once by
-                // HandleSerializationError and once here.
                 Interlocked.Increment(ref _errorCount);
                 throw new CalrezoSerializationException($"Failed to serialize type {typeof(T).Name}", ex);
             }
@@ -344,7 +342,7 @@ namespace BridaRio.Serialization
                         NamingStrategy = new SnakeCaseNamingStrategy()
                     },
                     // ISO 8601 date converter
-                    new IsoDateTimeConverter
+                    new UtcIsoDateTimeConverter
                     {
                         DateTimeFormat = "yyyy-MM-dd'T'HH:mm:ss.fffK"
                     },
@@ -355,8 +353,8 @@ namespace BridaRio.Serialization
         }
 
         /// <summary>
-        /// Instance method, unlike the others, because the Error handler it attaches refers to this
-        /// instance's error counter.
+        /// Instance method, unlike the others, because the Error handler it attaches belongs to this
+        /// instance.
         /// </summary>
         private JsonSerializerSettings CreateStrictSettings()
         {
@@ -368,7 +366,7 @@ namespace BridaRio.Serialization
             // Throw on additional content after the JSON
             settings.CheckAdditionalContent = true;
 
-            // Count serialization errors
+            // Let serialization errors propagate
             settings.Error = HandleSerializationError;
 
             return settings;
@@ -585,15 +583,27 @@ namespace BridaRio.Serialization
         }
 
         /// <summary>
-        /// Counting here happens in addition to the count in the outer catch; leaving Handled false
-        /// means the exception still propagates.
+        /// Counts nothing, since the handler runs once per nesting level of one error and the outer
+        /// catch counts the failed call; leaving Handled false means the exception still propagates.
         /// </summary>
         private void HandleSerializationError(object sender, ErrorEventArgs args)
         {
-            Interlocked.Increment(ref _errorCount);
             // If Handled were set to true, strict errors would be swallowed silently and the
             // validation would not take effect.
             args.ErrorContext.Handled = false; // Always let the framework handle errors
+        }
+
+        /// <summary>
+        /// Reads a date with an offset into a DateTime at the UTC instant it names; the base
+        /// converter keeps only the offset's clock time. DateTimeOffset targets keep their offset.
+        /// </summary>
+        private sealed class UtcIsoDateTimeConverter : IsoDateTimeConverter
+        {
+            public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+            {
+                var value = base.ReadJson(reader, objectType, existingValue, serializer);
+                return reader.Value is DateTimeOffset offset && value is DateTime ? offset.UtcDateTime : value;
+            }
         }
 
         /// <summary>

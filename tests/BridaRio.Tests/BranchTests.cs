@@ -194,6 +194,28 @@ public sealed class BranchTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Stream_builders_record_an_item_past_its_processing_timeout_as_a_timeout_error()
+    {
+        using var client = await server.ClientAsync();
+        var api = client.GetUnderlyingClient();
+        var tag = NewId();
+        await Add(api.Branches, tag + "-slow");
+        await Add(api.Branches, tag + "-fast");
+        await api.Products.CreateAsync(new ProductRequest(tag) { NameEn = "Milk", NameAr = "حليب", CategoryId = tag });
+        await api.Customers.CreateAsync(new CustomerRequest("Bo", "Ray" + tag) { Email = tag + "@example.com", Phone = "5551234567" });
+        var limit = TimeSpan.FromMilliseconds(100);
+
+        var branches = await client.Branches().Stream().WithQuery(q => q.SearchFor(tag)).WithProcessingTimeout(limit)
+            .Process(b => b.IvId.EndsWith("slow") ? Task.Delay(1500) : Task.CompletedTask).ProcessAllAsync();
+        var products = await client.Products().Stream().InCategory(tag).WithProcessingTimeout(limit).Process(_ => Task.Delay(1500)).ProcessAllAsync();
+        var customers = await client.Customers().Stream().SearchFor(tag).WithProcessingTimeout(limit).Process(_ => Task.Delay(1500)).ProcessAllAsync();
+
+        Assert.Equal(tag + "-fast", Assert.Single(branches.SuccessfulItems).IvId);
+        Assert.All(new[] { Assert.Single(branches.Errors).Exception, Assert.Single(products.Errors).Exception, Assert.Single(customers.Errors).Exception },
+            e => Assert.IsType<TimeoutException>(e));
+    }
+
+    [Fact]
     public async Task Create_checks_before_sending_and_reads_server_refusals()
     {
         using var client = await server.ClientAsync();

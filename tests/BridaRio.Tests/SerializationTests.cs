@@ -54,6 +54,17 @@ public sealed class SerializationTests
     }
 
     [Fact]
+    public void A_failed_strict_call_counts_as_one_error()
+    {
+        var before = Json.GetStatistics();
+
+        Assert.Throws<CalrezoSerializationException>(() => Json.Deserialize<Item>("{\"request_id\":\"r2\",\"colour\":\"red\"}", SerializationMode.Strict));
+        var after = Json.GetStatistics();
+
+        Assert.Equal((1L, 1L), (after.TotalErrors - before.TotalErrors, after.TotalDeserializations - before.TotalDeserializations));
+    }
+
+    [Fact]
     public void Converters_read_iso_offsets_and_go_zero_time_and_reject_non_numbers()
     {
         var iso = Json.Deserialize<Item>("{\"created\":\"2024-05-01T12:20:30+02:00\"}");
@@ -63,5 +74,13 @@ public sealed class SerializationTests
         Assert.Equal(DateTime.MinValue, Json.Deserialize<Item>("{\"created\":\"\"}").Created);
         Assert.Contains("\"created\":\"\"", Json.Serialize(new Item()));
         Assert.Throws<CalrezoSerializationException>(() => Json.Deserialize<Item>("{\"price\":true}"));
+    }
+
+    [Fact]
+    public void Default_mode_reads_a_date_with_an_offset_at_the_utc_instant_it_names()
+    {
+        var at = Json.Deserialize<Dictionary<string, DateTime>>("{\"at\":\"2024-05-01T12:20:30+02:00\"}")["at"];
+
+        Assert.Equal((new DateTime(2024, 5, 1, 10, 20, 30), DateTimeKind.Utc), (at, at.Kind));
     }
 }
