@@ -95,9 +95,7 @@ public sealed class BranchTests(StandInFixture server)
     public async Task Create_with_images_logs_their_size_when_a_logger_is_set()
     {
         var logger = new ListLogger();
-        var configuration = server.Configuration();
-        configuration.Logger = logger;
-        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        using var client = await server.ClientAsync(logger);
         var ivId = NewId();
 
         using var builder = client.Branches().Create().WithId(ivId).WithName("Lit", "مضاء").AtLocation(24.7, 46.7)

@@ -22,9 +22,7 @@ public sealed class HealthMonitorTests(StandInFixture server) : IClassFixture<St
     public async Task Client_reports_per_endpoint_metrics_every_minute()
     {
         var logger = new ListLogger();
-        var configuration = server.Configuration();
-        configuration.Logger = logger;
-        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        using var client = await server.ClientAsync(logger);
         var api = client.GetUnderlyingClient();
 
         await api.Health.GetPingAsync();

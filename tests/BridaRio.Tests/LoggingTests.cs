@@ -60,9 +60,7 @@ public sealed class LoggingTests(StandInFixture server)
     public async Task Services_write_their_lines_to_the_configured_logger()
     {
         var logger = new ListLogger();
-        var configuration = server.Configuration();
-        configuration.Logger = logger;
-        using var client = await CalrezoClient.Create(configuration).WithAuthenticationAsync(StandInFixture.Jwt());
+        using var client = await server.ClientAsync(logger);
         var ivId = "log-" + Guid.NewGuid().ToString("N");
 
         await client.GetUnderlyingClient().Products.CreateAsync(new ProductRequest(ivId) { NameEn = "Tea", NameAr = "شاي" });

@@ -39,6 +39,14 @@ public sealed class StandInFixture : IAsyncLifetime
         return builder.Build();
     }
 
+    /// <summary>An authenticated client whose configuration logs to the given logger.</summary>
+    public Task<CalrezoClient> ClientAsync(BridaRio.Logging.ICalrezoLogger logger)
+    {
+        var configuration = Configuration();
+        configuration.Logger = logger;
+        return CalrezoClient.Create(configuration).WithAuthenticationAsync(Jwt());
+    }
+
     /// <summary>A client authenticated against the stand-in, built as a user builds one.</summary>
     public Task<CalrezoClient> ClientAsync(Action<CalrezoConfigurationBuilder>? configure = null) =>
         CalrezoClient.CreateClientAsync(b => { b.WithBaseUrl(BaseUrl); configure?.Invoke(b); }, Jwt());
