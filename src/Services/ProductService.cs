@@ -171,10 +171,10 @@ namespace BridaRio.Services
             await _operationLimiter.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                ValidateProductRequest(request, isUpdate: true);
-
                 // Ensure the IV ID in request matches the URL parameter
                 request.IvId = ivId;
+
+                ValidateProductRequest(request, isUpdate: true);
 
                 var httpRequest = _client.CreateRequest(
                     HttpMethod.Put,

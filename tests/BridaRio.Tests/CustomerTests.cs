@@ -111,11 +111,12 @@ public sealed class CustomerTests(StandInFixture server)
         using var client = await server.ClientAsync();
         var service = client.GetUnderlyingClient().Customers;
         var tag = Tag();
+        var digits = Random.Shared.Next(100, 1000);
         var customer = await client.Customers().Create().WithName("Lu", "Ko" + tag).WithEmail($"lu{tag}@example.com")
-            .WithPhone($"+1 555 {tag.Substring(0, 3)} 4567").ExecuteAsync();
+            .WithPhone($"+1 555 {digits} 4567").ExecuteAsync();
 
         var byEmail = await client.Customers().Lookup().ByEmail($"  LU{tag}@Example.com ").ExecuteAsync();
-        var byPhone = await client.Customers().Lookup().ByPhone($"+1 (555) {tag.Substring(0, 3)}-4567").ExecuteAsync();
+        var byPhone = await client.Customers().Lookup().ByPhone($"+1 (555) {digits}-4567").ExecuteAsync();
 
         Assert.Equal(customer.Id, byEmail.Id);
         Assert.Equal(customer.Id, byPhone.Id);

@@ -69,8 +69,10 @@ public sealed class ProductTests(StandInFixture server)
 
         var updated = await client.Products().Update(request.IvId).WithPrice(45).ExecuteAsync();
         var blank = await Assert.ThrowsAsync<CalrezoValidationException>(() => client.Products().Update(request.IvId).WithName(" ").ExecuteAsync());
+        var typed = await client.GetUnderlyingClient().Products.UpdateAsync(request.IvId, new ProductRequest { NameEn = "Tea", NameAr = "شاي" });
 
         Assert.Equal((45d, "Jam"), (updated.AveragePrice, updated.NameEn));
+        Assert.Equal((request.IvId, "Tea", 45d), (typed.IvId, typed.NameEn, typed.AveragePrice));
         Assert.Equal(["https://img.test/x.png", "S1", "G1"], updated.SecondaryImagesUrls.Concat(updated.RelatedSkus).Concat(updated.Generics));
         Assert.Equal("Product validation failed: English name is required", blank.Message);
     }
