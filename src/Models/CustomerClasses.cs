@@ -19,17 +19,17 @@ namespace BridaRio.Models
         /// </summary>
         [JsonProperty("id")]
         [RegularExpression(@"^r[a-f0-9]{14}$", ErrorMessage = "Invalid group ID format")]
-        public string Id { get; } = string.Empty;
+        public string Id { get; private set; } = string.Empty;
 
         [JsonProperty("name")]
         [Required(ErrorMessage = "Group name is required")]
         [MaxLength(200, ErrorMessage = "Name cannot exceed 200 characters")]
         [MinLength(1, ErrorMessage = "Name cannot be empty")]
-        public string Name { get; } = string.Empty;
+        public string Name { get; private set; } = string.Empty;
 
         [JsonProperty("description")]
         [MaxLength(1000, ErrorMessage = "Description cannot exceed 1000 characters")]
-        public string Description { get; } = string.Empty;
+        public string Description { get; private set; } = string.Empty;
 
         [JsonProperty("created")]
         public string Created { get; set; } = string.Empty;
@@ -100,18 +100,18 @@ namespace BridaRio.Models
 
         [JsonProperty("id")]
         [RegularExpression(@"^r[a-f0-9]{14}$", ErrorMessage = "Invalid address ID format")]
-        public string Id { get; } = string.Empty;
+        public string Id { get; private set; } = string.Empty;
 
         [JsonProperty("customer_id")]
         [Required(ErrorMessage = "Customer ID is required")]
         [RegularExpression(@"^r[a-f0-9]{14}$", ErrorMessage = "Invalid customer ID format")]
-        public string CustomerId { get; } = string.Empty;
+        public string CustomerId { get; private set; } = string.Empty;
 
         [JsonProperty("label")]
         [Required(ErrorMessage = "Address label is required")]
         [MaxLength(100, ErrorMessage = "Label cannot exceed 100 characters")]
         [MinLength(1, ErrorMessage = "Label cannot be empty")]
-        public string Label { get; } = string.Empty;
+        public string Label { get; private set; } = string.Empty;
 
         [JsonProperty("address_line1")]
         [Required(ErrorMessage = "Address line 1 is required")]
@@ -164,7 +164,7 @@ namespace BridaRio.Models
         }
 
         [JsonProperty("is_default")]
-        public bool IsDefault { get; }
+        public bool IsDefault { get; private set; }
 
         [JsonProperty("created")]
         public string Created { get; set; } = string.Empty;

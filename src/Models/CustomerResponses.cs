@@ -9,21 +9,27 @@ namespace BridaRio.Models
     public sealed class CustomerListResponse
     {
         /// List of customers in the response.
-        public IReadOnlyList<Customer> Data { get; }
+        [JsonProperty]
+        public IReadOnlyList<Customer> Data { get; private set; }
 
         /// Current page number (1-based).
+        [JsonProperty]
         public int Page { get; private set; }
 
         /// Number of items per page.
+        [JsonProperty]
         public int Limit { get; private set; }
 
         /// Number of items in the current page.
+        [JsonProperty]
         public int Count { get; private set; }
 
         /// Total number of items available.
+        [JsonProperty]
         public int TotalCount { get; private set; }
 
         /// Whether there is a next page available.
+        [JsonProperty]
         public bool HasNext { get; private set; }
 
         /// Whether there is a previous page available.
@@ -35,6 +41,7 @@ namespace BridaRio.Models
         public int TotalPages => (int)Math.Ceiling((double)TotalCount / Limit);
 
         /// Meta information about the response.
+        [JsonProperty]
         public Dictionary<string, object> Meta { get; private set; }
     }
 
@@ -132,12 +139,15 @@ namespace BridaRio.Models
     public sealed class CustomerGroupListResponse
     {
         /// List of customer groups in the response.
-        public IReadOnlyList<CustomerGroup> Data { get; }
+        [JsonProperty]
+        public IReadOnlyList<CustomerGroup> Data { get; private set; }
 
         /// Number of items in the response.
+        [JsonProperty]
         public int Count { get; private set; }
 
         /// Meta information about the response.
+        [JsonProperty]
         public Dictionary<string, object> Meta { get; private set; }
     }
 
@@ -188,15 +198,19 @@ namespace BridaRio.Models
     public sealed class CustomerGroupMembersResponse
     {
         /// List of customers in the response.
-        public IReadOnlyList<Customer> Data { get; }
+        [JsonProperty]
+        public IReadOnlyList<Customer> Data { get; private set; }
 
         /// Number of customers in this group.
+        [JsonProperty]
         public int Count { get; private set; }
 
         /// ID of the customer group.
+        [JsonProperty]
         public string GroupId { get; private set; }
 
         /// Meta information about the response.
+        [JsonProperty]
         public Dictionary<string, object> Meta { get; private set; }
     }
 }

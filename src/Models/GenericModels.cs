@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using BridaRio.Converters;
 
@@ -151,8 +152,10 @@ namespace BridaRio.Models
             // Validate name formats (basic check for common pharmaceutical naming patterns)
             if (!string.IsNullOrWhiteSpace(NameEn))
             {
-                // Check for common pharmaceutical naming issues
-                if (NameEn.Any(char.IsDigit))
+                // Check for common pharmaceutical naming issues: a number joined to the name, as in
+                // "5-Fluorouracil", "1,4-Dioxane" or "Vitamin B12", is chemical nomenclature; only a
+                // number standing on its own, such as a strength in "Paracetamol 500", is reported.
+                if (Regex.IsMatch(NameEn, @"(?<![\w,'-])\d+(?![\w,'-])"))
                 {
                     yield return new ValidationResult(
                         "Generic medicine name (English) should not contain numbers unless part of chemical nomenclature",
@@ -183,7 +186,7 @@ namespace BridaRio.Models
             var validationContext = new ValidationContext(request);
             
             // With validateAllProperties the attributes run first, and Validate runs only if they
-            // all pass. Any error, including a digit in NameEn, throws.
+            // all pass. Any error, including a stand-alone number in NameEn, throws.
             if (!Validator.TryValidateObject(request, validationContext, validationResults, validateAllProperties: true))
             {
                 // All messages are joined with "; " into a single exception, so callers get every
@@ -361,10 +364,9 @@ namespace BridaRio.Models
             }
 
             // Validate created is before or equal to updated
-            if (Created > Updated)
+            if (Updated != DateTime.MinValue && Created > Updated)
             {
-                // Missing timestamps default to DateTime.MinValue. If both are missing the check
-                // passes, but a set Created with a missing Updated fails.
+                // Missing timestamps default to DateTime.MinValue; a missing Updated is skipped.
                 yield return new ValidationResult(
                     "Creation timestamp cannot be later than update timestamp",
                     new[] { nameof(Created), nameof(Updated) });

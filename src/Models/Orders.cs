@@ -324,8 +324,8 @@ public sealed class OrderResponse: IValidatableObject
         if (DiscountsAmount.HasValue && DiscountsAmount.Value < 0)
             yield return new ValidationResult("Discounts amount cannot be negative", new[] { nameof(DiscountsAmount) });
 
-        // Validate timestamps
-        if (Created > Updated)
+        // Validate timestamps; an absent update time stays DateTime.MinValue and is skipped
+        if (Updated != DateTime.MinValue && Created > Updated)
             yield return new ValidationResult("Creation timestamp cannot be later than update timestamp", new[] { nameof(Created), nameof(Updated) });
             
         // Validate SKUs list consistency

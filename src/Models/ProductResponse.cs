@@ -333,8 +333,8 @@ namespace BridaRio.Models
             }
             
             // Created and Updated are non-nullable, so a missing "created" or "updated" leaves
-            // DateTime.MinValue; a missing "updated" with any real creation time fails this check.
-            if (Created > Updated)
+            // DateTime.MinValue; a missing "updated" is skipped like any absent field.
+            if (Updated != DateTime.MinValue && Created > Updated)
             {
                 yield return new ValidationResult("Creation timestamp cannot be later than update timestamp", 
                     new[] { nameof(Created), nameof(Updated) });

@@ -272,9 +272,8 @@ namespace BridaRio.Models
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
             // Both timestamps are non-nullable, so a missing value arrives as DateTime.MinValue; a
-            // missing Created therefore passes and a missing Updated fails whenever Created is
-            // set.
-            if (Created > Updated)
+            // missing Created therefore passes and a missing Updated is skipped.
+            if (Updated != DateTime.MinValue && Created > Updated)
             {
                 yield return new ValidationResult(
                     "Creation timestamp cannot be later than update timestamp",
@@ -520,23 +519,23 @@ namespace BridaRio.Models
         public bool Available { get; set; }
 
         /// <summary>
-        /// Here the numbers are decimal and int, unlike the double? fields of SkuResponse, so a
-        /// fractional qty such as 2.5 will not fit these int fields.
+        /// The quantities are double? as in SkuResponse, so a fractional qty such as 2.5 or a null
+        /// one reads as sent; the price is a nullable decimal for the same reason.
         /// </summary>
         [JsonProperty("price")]
-        public decimal Price { get; set; }
+        public decimal? Price { get; set; }
 
         [JsonProperty("qty")]
-        public int Qty { get; set; }
+        public double? Qty { get; set; }
 
         [JsonProperty("max_qty")]
-        public int MaxQty { get; set; }
+        public double? MaxQty { get; set; }
 
         [JsonProperty("buffer")]
-        public int Buffer { get; set; }
+        public double? Buffer { get; set; }
 
         [JsonProperty("reorder_threshold")]
-        public int ReorderThreshold { get; set; }
+        public double? ReorderThreshold { get; set; }
 
         [JsonProperty("barcode", Required = Required.Always)]
         public string Barcode

@@ -2,6 +2,8 @@ using BridaRio.Client;
 using BridaRio.Exceptions;
 using BridaRio.Services;
 using Newtonsoft.Json.Linq;
+using System.ComponentModel.DataAnnotations;
+using BridaRio.Models;
 
 namespace BridaRio.Tests;
 
@@ -254,5 +256,13 @@ public sealed class CatalogTests(StandInFixture server) : IAsyncLifetime
         Assert.Equal(new[] { ivId }, (await Api.GetCategoriesCodeAsync(category))["products"]!.Values<string>());
         Assert.Equal(1, (int)(await Api.GetGenericsCodeAsync(generic))["product_count"]!);
         await Assert.ThrowsAsync<CalrezoConflictException>(() => Api.DeleteBrandsCodeAsync(brand));
+    }
+
+    [Fact]
+    public void Generic_names_may_carry_chemical_numbers_but_not_a_strength()
+    {
+        Assert.Equal("5-Fluorouracil", GenericRequest.Create(Code("GEN"), "5-Fluorouracil").NameEn);
+        Assert.Equal("Vitamin B12", GenericRequest.Create(Code("GEN"), "Vitamin B12").NameEn);
+        Assert.Throws<ValidationException>(() => GenericRequest.Create(Code("GEN"), "Paracetamol 500"));
     }
 }

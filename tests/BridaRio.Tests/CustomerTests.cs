@@ -2,6 +2,7 @@ using BridaRio.Client;
 using BridaRio.Exceptions;
 using BridaRio.Models;
 using BridaRio.Services;
+using BridaRio.Serialization;
 
 namespace BridaRio.Tests;
 
@@ -284,5 +285,25 @@ public sealed class CustomerTests(StandInFixture server)
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => client.Customers().ForCustomer(Guid.NewGuid().ToString()).ListAddresses().ExecuteAsync());
         await Assert.ThrowsAsync<InvalidOperationException>(() =>
             client.Customers().ForCustomer(customer.Id).UpdateAddress(Guid.NewGuid().ToString()).WithLabel("x").ExecuteAsync());
+    }
+
+    [Fact]
+    public void Groups_addresses_and_listings_read_through_the_json_context()
+    {
+        var json = CalrezoJsonContext.Instance;
+        const string group = "{\"id\":\"r0123456789abcd\",\"name\":\"Gold\",\"description\":\"best\"}";
+        const string customer = "{\"id\":\"c1\",\"first_name\":\"Ed\"}";
+
+        var address = json.Deserialize<CustomerAddress>("{\"id\":\"r0123456789abcd\",\"customer_id\":\"r0123456789abce\",\"label\":\"home\"," +
+            "\"is_default\":true,\"address_line1\":\"1 Main St\",\"city\":\"riyadh\",\"country\":\"sa\"}");
+        var groups = json.Deserialize<CustomerGroupListResponse>($"{{\"data\":[{group}],\"count\":1}}");
+        var members = json.Deserialize<CustomerGroupMembersResponse>($"{{\"data\":[{customer}],\"count\":1,\"group_id\":\"r0123456789abcd\"}}");
+        var listed = json.Deserialize<CustomerListResponse>($"{{\"data\":[{customer}],\"page\":2,\"limit\":1,\"count\":1,\"total_count\":3,\"has_next\":true}}");
+
+        Assert.Equal(("r0123456789abcd", "Gold", "best"), (groups.Data[0].Id, groups.Data[0].Name, groups.Data[0].Description));
+        Assert.Equal(("r0123456789abce", "home", true), (address.CustomerId, address.Label, address.IsDefault));
+        Assert.True(address.TryValidate(out _));
+        Assert.Equal(("Ed", 1, "r0123456789abcd"), (members.Data[0].FirstName, members.Count, members.GroupId));
+        Assert.Equal(("c1", 2, 3, true), (listed.Data[0].Id, listed.Page, listed.TotalCount, listed.HasNext));
     }
 }

@@ -1,6 +1,9 @@
 using BridaRio.Exceptions;
 using BridaRio.Services;
 using Newtonsoft.Json.Linq;
+using System.ComponentModel.DataAnnotations;
+using BridaRio.Models;
+using BridaRio.Serialization;
 
 namespace BridaRio.Tests;
 
@@ -230,5 +233,15 @@ public sealed class OrderTests(StandInFixture server)
         await Assert.ThrowsAsync<CalrezoConflictException>(() => api.PostShipmentsCancelAsync(id, sid));
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => api.PostShipmentsRefreshAsync(id, "missing"));
         await Assert.ThrowsAsync<CalrezoValidationException>(() => api.PostOrdersShipmentsAsync(id));
+    }
+
+    [Fact]
+    public void An_order_read_without_an_update_time_passes_validation()
+    {
+        var order = CalrezoJsonContext.Instance.Deserialize<OrderResponse>("{\"id\":\"o1\",\"created\":\"2024-05-01T10:00:00Z\"}");
+        var errors = new List<ValidationResult>();
+
+        Assert.True(Validator.TryValidateObject(order, new ValidationContext(order), errors, validateAllProperties: true));
+        Assert.Empty(errors);
     }
 }

@@ -1,5 +1,8 @@
 using BridaRio.Exceptions;
 using BridaRio.Models;
+using BridaRio.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace BridaRio.Tests;
 
@@ -123,5 +126,25 @@ public sealed class SkuTests(StandInFixture server)
             client.Skus().Create().ForProduct(Key("P")).InBranch("B1").WithIvId(iv).ExecuteAsync());
         Assert.IsType<CalrezoConflictException>(taken.InnerException);
         await Assert.ThrowsAsync<CalrezoConflictException>(() => skus.CreateAsync(new SkuRequest("B1", iv, Key("P"))));
+    }
+
+    [Fact]
+    public void List_and_create_responses_read_through_the_json_context()
+    {
+        var json = CalrezoJsonContext.Instance;
+        var createType = typeof(SkuResponse).Assembly.GetType("BridaRio.Models.SkuCreateResponse")!;
+
+        var listed = json.Deserialize<SkuListResponse>("{\"data\":[{\"iv_id\":\"S1\",\"qty\":2.5}],\"page\":2,\"limit\":1," +
+            "\"count\":1,\"total_count\":3,\"has_next\":true,\"meta\":{\"branch\":\"B1\"}}");
+        var created = JsonConvert.DeserializeObject(
+            "{\"data\":{\"created\":\"2024-05-01T10:00:00Z\",\"updated\":\"2024-05-01T10:00:00Z\",\"organization_id\":\"o\",\"u_id\":\"u\"," +
+            "\"product_id\":\"p\",\"category_id\":\"c\",\"barcode\":\"12345678\",\"hash\":\"h\",\"price\":null,\"qty\":2.5," +
+            "\"max_qty\":null,\"buffer\":1.5,\"reorder_threshold\":null},\"message\":\"SKU created\",\"timestamp\":\"t\"}",
+            createType, json.DefaultSettings);
+
+        Assert.Equal(("S1", 2.5), (Assert.Single(listed.Data).IvId, listed.Data[0].Qty));
+        Assert.Equal((2, 1, 3, true, "B1"), (listed.Page, listed.Limit, listed.TotalCount, listed.HasNext, (string)listed.Meta["branch"]));
+        var data = JObject.Parse(JsonConvert.SerializeObject(created))["data"]!;
+        Assert.Equal((2.5, 1.5, JTokenType.Null), ((double)data["qty"]!, (double)data["buffer"]!, data["max_qty"]!.Type));
     }
 }
