@@ -161,6 +161,8 @@ namespace BridaRio.Converters
             // Counted before any branch, so a read that fails still counts as a conversion in the
             // rate.
             Interlocked.Increment(ref _totalConversions);
+            // The depth of the value's first token, so a failed read can move past the rest of it.
+            var depth = reader.Depth;
             
             try
             {
@@ -211,6 +213,13 @@ namespace BridaRio.Converters
                 {
                     throw;
                 }
+
+                // The rest of the value is skipped, so the reader ends on its last token and the
+                // properties after it are read as they stand.
+                while (reader.Depth > depth && reader.Read())
+                {
+                }
+                reader.Skip();
                 
                 // Return empty collection as fallback
                 return CreateEmptyCollection(objectType);
@@ -254,7 +263,11 @@ namespace BridaRio.Converters
                         $"Value of type {value.GetType().Name} is not enumerable");
                 }
 
-                WriteArray(writer, enumerable, serializer);
+                // The items are written to a token first, so an item that fails leaves no unfinished
+                // array behind for the fallback below.
+                var buffer = new JTokenWriter();
+                WriteArray(buffer, enumerable, serializer);
+                buffer.Token.WriteTo(writer);
             }
             catch (Exception ex)
             {
@@ -451,11 +464,18 @@ namespace BridaRio.Converters
                     }
                 }
 
+                // A stack is written top first and its constructor pushes in order, so the items
+                // are reversed first to keep the top where the JSON put it.
+                if (targetType == typeof(Stack) || targetType.IsGenericType && targetType.GetGenericTypeDefinition() == typeof(Stack<>))
+                {
+                    ArrayList.Adapter(sourceList).Reverse();
+                }
+
                 // Try constructor with IEnumerable<T>
                 var constructorTypes = new[] { typeof(IEnumerable<>).MakeGenericType(elementType) };
                 // Queue, Stack and LinkedList have constructors taking IEnumerable of T, so they
-                // are built here; Stack reverses the order of the JSON items.
-                var constructor = targetType.GetConstructor(constructorTypes);
+                // are built here; non-generic ones such as ArrayList take an ICollection.
+                var constructor = targetType.GetConstructor(constructorTypes) ?? targetType.GetConstructor(new[] { typeof(ICollection) });
                 
                 if (constructor != null)
                 {

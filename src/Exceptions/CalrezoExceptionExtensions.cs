@@ -55,7 +55,7 @@ namespace BridaRio.Exceptions
             return exception switch
             {
                 CalrezoRateLimitException rateLimitEx => rateLimitEx.RetryAfter,
-                CalrezoServerException _ => TimeSpan.FromSeconds(Math.Pow(2, attemptNumber - 1)), // Exponential backoff
+                CalrezoServerException _ => TimeSpan.FromSeconds(Math.Min(Math.Pow(2, attemptNumber - 1), 30)), // Capped exponential backoff
                 _ when exception.IsTransient() => TimeSpan.FromSeconds(Math.Min(Math.Pow(2, attemptNumber - 1), 30)), // Capped exponential backoff
                 _ => null
             };

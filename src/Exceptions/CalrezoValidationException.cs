@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace BridaRio.Exceptions
 {
@@ -14,7 +15,8 @@ namespace BridaRio.Exceptions
         /// <summary>
         /// Gets the field name that failed validation.
         /// </summary>
-        public string Field { get; }
+        [JsonProperty]
+        public string Field { get; private set; }
 
         /// <summary>
         /// Gets or sets the validation error message.
@@ -24,7 +26,8 @@ namespace BridaRio.Exceptions
         /// <summary>
         /// Gets the validation error code.
         /// </summary>
-        public string Code { get; }
+        [JsonProperty]
+        public string Code { get; private set; }
 
         /// <summary>
         /// Gets or sets the attempted value that failed validation.
@@ -256,9 +259,8 @@ namespace BridaRio.Exceptions
             /// <returns>A new <see cref="CalrezoValidationException"/> instance.</returns>
             public CalrezoValidationException Build()
             {
-                // The builder's own list is handed over uncopied, so calling Build twice makes
-                // exceptions that share one list.
-                var exception = new CalrezoValidationException(_message, _errors);
+                // Each exception gets its own copy, so later use of the builder leaves it unchanged.
+                var exception = new CalrezoValidationException(_message, new List<ValidationError>(_errors));
                 if (!string.IsNullOrEmpty(_requestId))
                 {
                     // An empty request ID leaves RequestId null rather than empty.

@@ -342,6 +342,10 @@ namespace BridaRio.Services
 
             } while (currentPage <= totalPages && !cancellationToken.IsCancellationRequested);
 
+            // A cancellation before the last page ends the call as cancelled, not with part of the list.
+            if (currentPage <= totalPages)
+                cancellationToken.ThrowIfCancellationRequested();
+
             _logger?.LogInformation("Retrieved all {Total} branches across {Pages} pages",
                 allBranches.Count, totalPages);
 

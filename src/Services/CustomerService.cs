@@ -256,8 +256,9 @@ namespace BridaRio.Services
                 }
                 catch (Exception ex) when (totalProcessed > 0 && IsTransientError(ex))
                 {
+                    // The error reaches the caller, so a list cut short is never taken as complete.
                     _logger?.LogWarning("Transient error on page {Page}, stopping enumeration: {Error}", currentPage, ex.Message);
-                    break;
+                    throw;
                 }
 
                 results.AddRange(response.Data);

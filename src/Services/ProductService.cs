@@ -458,9 +458,9 @@ namespace BridaRio.Services
                  catch (Exception ex) when (IsTransientError(ex) && attempt < MaxRetryAttempts)
                 {
                     lastException = ex;
-                    _logger?.LogWarning(ex.Message,
-                        "Transient error in {Operation}. Attempt {Attempt}/{MaxAttempts}. Retrying in {Delay}ms",
-                        operationName, attempt, MaxRetryAttempts, RetryDelayMilliseconds * attempt);
+                    _logger?.LogWarning(
+                        "Transient error in {Operation}. Attempt {Attempt}/{MaxAttempts}. Retrying in {Delay}ms: {Error}",
+                        operationName, attempt, MaxRetryAttempts, RetryDelayMilliseconds * attempt, ex.Message);
 
                     // The wait grows linearly with the attempt number: 1000 ms after the first
                     // failure and 2000 ms after the second. Cancelling the token ends the wait at

@@ -591,9 +591,9 @@ namespace BridaRio.Services
                 {
                     lastException = ex;
 
-                    _logger?.LogWarning(ex.Message,
-                        "Transient error in {Operation}. Attempt {Attempt}/{MaxAttempts}. Retrying in {Delay}ms",
-                        operationName, attempt, MaxRetryAttempts, RetryDelayMilliseconds * attempt);
+                    _logger?.LogWarning(
+                        "Transient error in {Operation}. Attempt {Attempt}/{MaxAttempts}. Retrying in {Delay}ms: {Error}",
+                        operationName, attempt, MaxRetryAttempts, RetryDelayMilliseconds * attempt, ex.Message);
 
                     // The delay observes cancellation, so cancelling during backoff throws instead
                     // of starting another attempt.

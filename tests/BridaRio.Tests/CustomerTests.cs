@@ -161,6 +161,21 @@ public sealed class CustomerTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task List_all_passes_on_a_server_error_on_a_later_page()
+    {
+        var tag = Tag();
+        var handler = new FaultHandler((r, _) => r.RequestUri!.Query.Contains(tag) && r.RequestUri.Query.Contains("page=2") ? FaultHandler.Status(500) : null);
+        using var client = CalrezoClient.Create(server.Configuration(), new HttpClient(handler));
+        await client.WithAuthenticationAsync(StandInFixture.Jwt());
+        client.WithErrorHandling(h => h.WithRetryPolicy(0, TimeSpan.Zero));
+        var service = client.GetUnderlyingClient().Customers;
+        foreach (var first in new[] { "Al", "Di" })
+            await CreateAsync(service, tag, first);
+
+        await Assert.ThrowsAsync<CalrezoServerException>(() => service.ListAllAsync(new CustomerListRequest { Search = tag, Limit = 1 }));
+    }
+
+    [Fact]
     public async Task Cancelled_stream_is_reported_as_cancelled()
     {
         using var client = await server.ClientAsync();

@@ -42,14 +42,19 @@ public sealed class HostingTests
     {
         private int _runs;
         public List<string> Errors { get; } = new();
-        public TaskCompletionSource ThirdRun { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public TaskCompletionSource FourthRun { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
         protected override Task DoWorkAsync(CancellationToken stoppingToken)
         {
             var run = Interlocked.Increment(ref _runs);
-            if (run == 3)
-                ThirdRun.SetResult();
-            return run < 3 ? throw new InvalidOperationException("run " + run) : Task.CompletedTask;
+            if (run == 4)
+                FourthRun.SetResult();
+            return run switch
+            {
+                2 => throw new InvalidOperationException("run 2"),
+                < 4 => throw new TaskCanceledException("run " + run), // a request timing out, not a stop
+                _ => Task.CompletedTask
+            };
         }
 
         protected override void OnUnhandledException(Exception exception) => Errors.Add(exception.Message);
@@ -87,16 +92,16 @@ public sealed class HostingTests
     }
 
     [Fact]
-    public async Task Start_surfaces_a_synchronous_failure_and_failing_timer_runs_are_reported_without_stopping()
+    public async Task Start_surfaces_a_synchronous_failure_and_failing_or_timed_out_timer_runs_are_reported_without_stopping()
     {
         using var flaky = new Flaky();
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => new Failing().StartAsync(CancellationToken.None));
         await flaky.StartAsync(CancellationToken.None);
-        await flaky.ThirdRun.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        await flaky.FourthRun.Task.WaitAsync(TimeSpan.FromSeconds(5));
         await flaky.StopAsync(CancellationToken.None);
 
-        Assert.Equal(new[] { "run 1", "run 2" }, flaky.Errors);
+        Assert.Equal(new[] { "run 1", "run 2", "run 3" }, flaky.Errors);
     }
 
     [Fact]

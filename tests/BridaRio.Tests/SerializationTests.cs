@@ -1,3 +1,4 @@
+using System.Collections;
 using BridaRio.Converters;
 using BridaRio.Exceptions;
 using BridaRio.Serialization;
@@ -22,6 +23,18 @@ public sealed class SerializationTests
         [JsonProperty(NullValueHandling = NullValueHandling.Include)]
         [JsonConverter(typeof(EmptyArrayForNullConverter))]
         public List<string>? Tags { get; set; }
+
+        [JsonConverter(typeof(EmptyArrayForNullConverter))]
+        public ArrayList? Extras { get; set; }
+
+        [JsonConverter(typeof(EmptyArrayForNullConverter))]
+        public List<Part>? Parts { get; set; }
+    }
+
+    public sealed class Part
+    {
+        public bool Broken { get; set; }
+        public string Name => Broken ? throw new InvalidOperationException("no name") : "part";
     }
 
     private static readonly CalrezoJsonContext Json = CalrezoJsonContext.Instance;
@@ -41,6 +54,25 @@ public sealed class SerializationTests
         Assert.Equal(("r1", Stock.OutOfStock, 12.50m, created), (back.RequestId, back.Status, back.Price, back.Created));
         Assert.Equal(DateTimeKind.Utc, back.Created.Kind);
         Assert.Empty(back.Tags!);
+    }
+
+    [Fact]
+    public void Empty_array_converter_fills_array_lists_and_falls_back_to_an_empty_array_after_a_failed_item()
+    {
+        var back = Json.Deserialize<Item>("{\"extras\":[1,\"b\"],\"tags\":[\"a\",{\"x\":1}],\"request_id\":\"r3\"}");
+        var json = Json.Serialize(new Item { RequestId = "r4", Parts = [new Part(), new Part { Broken = true }] });
+
+        Assert.Equal(new object[] { 1L, "b" }, back.Extras!.Cast<object>());
+        Assert.Equal(("r3", 0), (back.RequestId, back.Tags!.Count));
+        Assert.EndsWith(",\"tags\":null,\"parts\":[]}", json);
+    }
+
+    [Fact]
+    public void A_validation_error_reads_back_its_field_and_code()
+    {
+        var error = Json.Deserialize<ValidationError>("{\"field\":\"email\",\"message\":\"is invalid\",\"code\":\"format\"}");
+
+        Assert.Equal(("email", "is invalid", "format"), (error.Field, error.Message, error.Code));
     }
 
     [Fact]
