@@ -269,11 +269,21 @@ namespace BridaRio.Client
             if (photoPaths.Length > 0)
                 tasks.AddRange(photoPaths.Select((t, i) => LoadImageFileAsync(t, $"photo_{i}")));
 
-            var results = await Task.WhenAll(tasks).ConfigureAwait(false);
+            Tuple<string, FileUpload>[] results;
+            try
+            {
+                results = await Task.WhenAll(tasks).ConfigureAwait(false);
+            }
+            catch
+            {
+                foreach (var loaded in tasks.Where(t => t.Status == TaskStatus.RanToCompletion))
+                    loaded.Result.Item2.Dispose();
+                throw;
+            }
 
             // Results come back in the order the tasks were added, so photos keep the order of
-            // photoPaths. A file that fails to load makes WhenAll throw. Files already loaded by
-            // then are not added to _disposables.
+            // photoPaths. A file that fails to load makes WhenAll throw, and the files that did
+            // load are disposed above, since none of them is stored.
             foreach (var (type, file) in results)
             {
                 switch (type)
@@ -561,11 +571,12 @@ namespace BridaRio.Client
 
         private static async Task<Tuple<string, FileUpload>> LoadImageFileAsync(string filePath, string type)
         {
+            FileUpload? fileUpload = null;
             try
             {
                 // Task.Run moves the file read off the calling thread, so several paths load in
                 // parallel under WhenAll.
-                var fileUpload = await Task.Run(() => FileUpload.FromFile(filePath)).ConfigureAwait(false);
+                fileUpload = await Task.Run(() => FileUpload.FromFile(filePath)).ConfigureAwait(false);
                 ValidateImageFile(fileUpload, type);
                 return Tuple.Create(type, fileUpload);
             }
@@ -579,6 +590,8 @@ namespace BridaRio.Client
             }
             catch (Exception ex)
             {
+                // A file that loaded but failed validation is released here.
+                fileUpload?.Dispose();
                 throw new ArgumentException($"Failed to load image file: {filePath}", ex);
             }
         }

@@ -205,19 +205,22 @@ public sealed class BranchStreamBuilder
 
             // Wait for all concurrent processors to complete with timeout
             var waitStopwatch = Stopwatch.StartNew();
-            // A full CurrentCount means no item is still running. The wait gives up after five
-            // minutes, so the result can be returned while some items are still being recorded.
+            // A full CurrentCount means no item is still running. Every item gives up at its own
+            // processing timeout, so a limit of five minutes past it is never reached before the
+            // last item is recorded.
             while (semaphore.CurrentCount < _maxConcurrentProcessors &&
-                   waitStopwatch.Elapsed < TimeSpan.FromMinutes(5))
+                   waitStopwatch.Elapsed < TimeSpan.FromMinutes(5) + _processTimeout)
             {
                 await Task.Delay(50, cancellationToken).ConfigureAwait(false);
             }
         }
         catch (OperationCanceledException)
         {
-            // Items that were already started may still be running when a cancelled result is
-            // returned.
             result.WasCancelled = true;
+            // Items that were already started see the same token and give their slots back at
+            // once; waiting for them keeps the result and the semaphore untouched after return.
+            while (semaphore.CurrentCount < _maxConcurrentProcessors)
+                await Task.Delay(50).ConfigureAwait(false);
         }
         catch (Exception ex)
         {

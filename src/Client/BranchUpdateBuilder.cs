@@ -356,11 +356,21 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
         if (filePaths.Length == 0)
             throw new ArgumentException("At least one file path is required", nameof(filePaths));
 
-        // All files load at the same time. If any load fails, WhenAll throws and UpdatePhotos is
-        // never reached.
+        // All files load at the same time. If any load fails, WhenAll throws, the files that did
+        // load are disposed and UpdatePhotos is never reached.
         var tasks = filePaths.Select((path, i) =>
-            LoadImageFileAsync(path, $"photo_{i}"));
-        var files = await Task.WhenAll(tasks.ToList()).ConfigureAwait(false);
+            LoadImageFileAsync(path, $"photo_{i}")).ToList();
+        FileUpload[] files;
+        try
+        {
+            files = await Task.WhenAll(tasks).ConfigureAwait(false);
+        }
+        catch
+        {
+            foreach (var loaded in tasks.Where(t => t.Status == TaskStatus.RanToCompletion))
+                loaded.Result.Dispose();
+            throw;
+        }
         return UpdatePhotos(files);
     }
 
@@ -519,10 +529,11 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
 
     private static async Task<FileUpload> LoadImageFileAsync(string filePath, string type)
     {
+        FileUpload? file = null;
         try
         {
             // FromFile is synchronous, so Task.Run moves it off the caller's thread.
-            var file = await Task.Run(() => FileUpload.FromFile(filePath)).ConfigureAwait(false);
+            file = await Task.Run(() => FileUpload.FromFile(filePath)).ConfigureAwait(false);
             ValidateImageFile(file, type);
             return file;
         }
@@ -536,6 +547,8 @@ public sealed class BranchUpdateBuilder : BuilderBase<BranchUpdateBuilder, Branc
         }
         catch (Exception ex)
         {
+            // A file that loaded but failed validation is released here.
+            file?.Dispose();
             throw new ArgumentException($"Failed to load image file: {filePath}", ex);
         }
     }

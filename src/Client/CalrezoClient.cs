@@ -66,8 +66,16 @@ public sealed class CalrezoClient : IDisposable
 
         logger?.LogInformation("Initializing CalrezoClient with JWT token");
         // Initialization must finish before the wrapper is created, so a failed token exchange
-        // throws here and no client is returned.
-        await client.InitializeAsync(jwtToken, cancellationToken).ConfigureAwait(false);
+        // throws here, after the base client is disposed, and no client is returned.
+        try
+        {
+            await client.InitializeAsync(jwtToken, cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            client.Dispose();
+            throw;
+        }
         logger?.LogInformation("CalrezoClient Initialized");
 
         var calrezoClient = new CalrezoClient(client, logger);

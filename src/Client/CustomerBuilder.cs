@@ -223,7 +223,7 @@ namespace BridaRio.Client
         public CustomerCreateBuilder WithBirthdate(DateTime birthdate)
         {
             // The time of day is dropped, so only the date part is sent.
-            _birthdate = birthdate.ToString("yyyy-MM-dd");
+            _birthdate = birthdate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             return this;
         }
 
@@ -456,12 +456,13 @@ namespace BridaRio.Client
         /// <returns>Builder instance</returns>
         public CustomerUpdateBuilder WithBirthdate(string birthdate)
         {
-            // Null is allowed and bypasses the format check. Any other value must parse exactly as
-            // yyyy-MM-dd, so "2024-2-5" is rejected.
+            // Null is allowed, bypasses the format check and clears the birthdate: it is sent as
+            // empty, since a null would fall back to the stored value. Any other value must parse
+            // exactly as yyyy-MM-dd, so "2024-2-5" is rejected.
             if (birthdate is not null && !DateTime.TryParseExact(birthdate, "yyyy-MM-dd", null, System.Globalization.DateTimeStyles.None, out _))
                 throw new ArgumentException("Birthdate must be in YYYY-MM-DD format", nameof(birthdate));
             
-            _birthdate = birthdate;
+            _birthdate = birthdate ?? string.Empty;
             _modifiedFields.Add(nameof(Customer.Birthdate));
             return this;
         }
@@ -473,8 +474,8 @@ namespace BridaRio.Client
         /// <returns>Builder instance</returns>
         public CustomerUpdateBuilder WithGender(string? gender)
         {
-            // Null skips the check; any other value is matched case-insensitively and stored
-            // lowercased.
+            // Null skips the check and clears the gender, sent as empty; any other value is
+            // matched case-insensitively and stored lowercased.
             if (gender is not null)
             {
                 var validGenders = new[] { "male", "female", "other" };
@@ -483,7 +484,7 @@ namespace BridaRio.Client
                 gender = gender.ToLowerInvariant();
             }
             
-            _gender = gender;
+            _gender = gender ?? string.Empty;
             _modifiedFields.Add(nameof(Customer.Gender));
             return this;
         }

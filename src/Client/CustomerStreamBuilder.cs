@@ -180,6 +180,10 @@ namespace BridaRio.Client
                 // Cancellation during the wait, the fetch or the polling ends up here; item
                 // failures are recorded inside ProcessItemAsync.
                 result.WasCancelled = true;
+                // Started items see the same token and give their slots back at once; waiting for
+                // them keeps the result and the semaphore untouched after this method returns.
+                while (semaphore.CurrentCount < _maxConcurrentProcessors)
+                    await Task.Delay(50).ConfigureAwait(false);
             }
             finally
             {
@@ -261,8 +265,8 @@ namespace BridaRio.Client
             {
                 // Execute async operation synchronously with timeout protection
                 using var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                // The whole fetch is bounded to five minutes; reaching it ends the stream quietly
-                // with no customers.
+                // The whole fetch is bounded to five minutes; reaching it fails the stream with a
+                // TimeoutException.
                 cancellationTokenSource.CancelAfter(TimeSpan.FromMinutes(5)); // 5-minute timeout
 
                 // Task.Run moves the await off the caller's context before blocking on the result.
@@ -271,14 +275,14 @@ namespace BridaRio.Client
                     return await _service.ListAllAsync(request, cancellationTokenSource.Token).ConfigureAwait(false);
                 }, cancellationTokenSource.Token).GetAwaiter().GetResult();
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException ex)
             {
                 _logger?.LogWarning("Customer streaming operation was cancelled");
                 // The caller's cancellation passes on, so ProcessAllAsync records it in the
-                // result; only the five-minute limit ends the stream empty here.
+                // result; the five-minute limit is a failed fetch, not an empty stream.
                 if (cancellationToken.IsCancellationRequested)
                     throw;
-                yield break;
+                throw new TimeoutException("Fetching customers timed out after 5 minutes", ex);
             }
             catch (Exception ex)
             {
@@ -324,7 +328,7 @@ namespace BridaRio.Client
                         }
                         catch (Exception ex)
                         {
-                            _logger?.LogWarning(ex.Message, "Filter execution failed for customer {CustomerId}", customer.Id);
+                            _logger?.LogWarning("Filter execution failed for customer {CustomerId}: {Error}", customer.Id, ex.Message);
                             // A throwing filter counts as a failed match, so only that customer is
                             // dropped.
                             return false; // Filter out customers that cause filter errors

@@ -885,6 +885,10 @@ namespace BridaRio.Client
             catch (OperationCanceledException)
             {
                 result.WasCancelled = true;
+                // Started items see the same token and give their permits back at once; waiting
+                // for them keeps the result and the semaphore untouched after this method returns.
+                while (semaphore.CurrentCount < _maxConcurrentProcessors)
+                    await Task.Delay(50).ConfigureAwait(false);
             }
             finally
             {

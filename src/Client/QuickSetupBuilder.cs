@@ -239,8 +239,9 @@ namespace BridaRio.Client
                 await Task.WhenAll(branchTasks).ConfigureAwait(false);
             }
 
-            // Create SKUs after both products and branches are created
-            if (_createSkusForProducts && result.CreatedProductCount > 0 && result.CreatedBranchCount > 0)
+            // Create SKUs after both products and branches are created; samples that already
+            // existed count too, so a second run still gives them SKUs.
+            if (_createSkusForProducts && _productCount > 0 && _branchCount > 0)
             {
                 _logger?.LogDebug("Creating SKUs for products and branches");
                 await CreateSkusAsync(result, cancellationToken).ConfigureAwait(false);

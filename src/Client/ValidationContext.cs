@@ -29,10 +29,9 @@ internal sealed class ValidationContext
     {
         if (_errors.Count > 0)
         {
-            // ToDictionary throws if one field failed twice, so each field name should be
-            // validated only once.
+            // Every collected error is kept, so a field that failed twice reports both messages.
             throw new CalrezoValidationException("Validation failed",
-                _errors.ToDictionary(e => e.FieldName, e => (object)e.Message));
+                _errors.Select(e => new Exceptions.ValidationError(e.FieldName, e.Message)).ToList());
         }
     }
 }

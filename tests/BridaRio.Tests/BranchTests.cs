@@ -266,6 +266,32 @@ public sealed class BranchTests(StandInFixture server)
     }
 
     [Fact]
+    public async Task Cancelled_stream_builders_return_after_the_items_they_started_are_recorded()
+    {
+        using var client = await server.ClientAsync();
+        var api = client.GetUnderlyingClient();
+        var tag = NewId();
+        await Add(api.Branches, tag);
+        await api.Products.CreateAsync(new ProductRequest(tag) { NameEn = "Milk", NameAr = "حليب", CategoryId = tag });
+        await api.Customers.CreateAsync(new CustomerRequest("Bo", "Ray" + tag) { Email = tag + "@example.com", Phone = "5551234567" });
+        static (int, int, bool) Counts<T>(StreamProcessingResult<T> r) => (r.ProcessedCount, r.ErrorCount, r.WasCancelled);
+        // Once the item runs, the caller adds a slow callback to its token and cancels it.
+        static Task CancelWhileRunning(CancellationTokenSource cts)
+        {
+            cts.Token.Register(() => Thread.Sleep(300));
+            _ = Task.Run(cts.Cancel);
+            return Task.Delay(3000);
+        }
+        using CancellationTokenSource b = new(), p = new(), c = new();
+
+        var branches = Counts(await client.Branches().Stream().WithQuery(q => q.SearchFor(tag)).Process(_ => CancelWhileRunning(b)).ProcessAllAsync(b.Token));
+        var products = Counts(await client.Products().Stream().InCategory(tag).Process(_ => CancelWhileRunning(p)).ProcessAllAsync(p.Token));
+        var customers = Counts(await client.Customers().Stream().SearchFor(tag).Process(_ => CancelWhileRunning(c)).ProcessAllAsync(c.Token));
+
+        Assert.Equal(new[] { (1, 1, true), (1, 1, true), (1, 1, true) }, new[] { branches, products, customers });
+    }
+
+    [Fact]
     public async Task Create_checks_before_sending_and_reads_server_refusals()
     {
         using var client = await server.ClientAsync();
@@ -296,6 +322,9 @@ public sealed class BranchTests(StandInFixture server)
         var outOfRange = await Assert.ThrowsAsync<CalrezoOperationException>(() =>
             client.Branches().Create().WithId(offMap.IvId).WithName("x1", "x2").AtLocation(10, 181).ExecuteAsync());
         Assert.IsType<CalrezoValidationException>(outOfRange.InnerException);
+        var twice = await Assert.ThrowsAsync<CalrezoOperationException>(() =>
+            client.Branches().Create().WithId(offMap.IvId).WithName("x1", "x2").AtLocation(91, 0).AtLocation(-91, 0).ExecuteAsync());
+        Assert.Equal(2, Assert.IsType<CalrezoValidationException>(twice.InnerException).GetFieldErrors("latitude").Count);
         await Assert.ThrowsAsync<CalrezoNotFoundException>(() => branches.GetByIvIdAsync(offMap.IvId));
     }
 

@@ -44,13 +44,15 @@ public sealed class CustomerTests(StandInFixture server)
         var service = client.GetUnderlyingClient().Customers;
         var tag = Tag();
         var customer = await client.Customers().Create().WithName("Cy", "Q" + tag).WithEmail($"cy{tag}@example.com")
-            .WithPhone("5551234567").WithBirthdate("1980-05-06").ExecuteAsync();
+            .WithPhone("5551234567").WithBirthdate("1980-05-06").WithGender("male").ExecuteAsync();
 
         var updated = await client.Customers().Update(customer.Id).WithName("Cyd", "Q" + tag).Deactivate().ExecuteAsync();
+        var cleared = await client.Customers().Update(customer.Id).WithBirthdate(null!).WithGender(null).ExecuteAsync();
         var replaced = await service.UpdateAsync(customer.Id,
             new CustomerRequest("Cyd", "Q" + tag) { Email = customer.Email, Phone = "5559998888", Status = "pending" });
 
-        Assert.Equal(("Cyd", "inactive", "1980-05-06"), (updated.FirstName, updated.Status, updated.Birthdate));
+        Assert.Equal(("Cyd", "inactive", "1980-05-06", "male"), (updated.FirstName, updated.Status, updated.Birthdate, updated.Gender));
+        Assert.Equal(("", "", "Cyd"), (cleared.Birthdate, cleared.Gender, cleared.FirstName));
         Assert.Equal(("5559998888", "pending"), (replaced.Phone, replaced.Status));
         Assert.Equal("pending", (await service.GetByIdAsync(customer.Id)).Status);
     }
