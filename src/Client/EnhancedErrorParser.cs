@@ -61,9 +61,7 @@ internal sealed class EnhancedErrorParser : IErrorParser
         }
         catch (JsonException ex)
         {
-            _logger?.LogWarning(ex.Message, "Failed to parse error response as JSON");
-            // The caught exception's text is passed as the message argument and the fixed text as
-            // the next argument.
+            _logger?.LogWarning("Failed to parse error response as JSON: {Error}", ex.Message);
             errorInfo.Message = errorInfo.Message + ": " + errorContent;
         }
 
