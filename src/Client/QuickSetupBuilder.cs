@@ -145,11 +145,11 @@ namespace BridaRio.Client
 
             try
             {
-                // Step 1: Initialize the client
+                // Initialize the client
                 _logger?.LogDebug("Initializing client with JWT token");
                 await _client.InitializeAsync(jwtToken, linkedCts.Token).ConfigureAwait(false);
 
-                // Step 2: Get initial setup information
+                // Get initial setup information
                 _logger?.LogDebug("Fetching existing setup information");
                 // The existing counts are read before anything is created. They therefore show the
                 // store as it was at the start of this run.
@@ -160,7 +160,7 @@ namespace BridaRio.Client
                 _logger?.LogInformation("Starting quick setup: {0} products, {1} branches, SKUs: {2}",
                     _productCount, _branchCount, _createSkusForProducts);
 
-                // Step 3: Execute setup operations in parallel where possible
+                // Execute setup operations in parallel where possible
                 await ExecuteSetupOperationsAsync(result, linkedCts.Token).ConfigureAwait(false);
 
                 // Success means no error was recorded by any step. Per-item failures are caught
