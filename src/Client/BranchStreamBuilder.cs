@@ -180,18 +180,18 @@ public sealed class BranchStreamBuilder
 
                 // The call runs synchronously up to its first await, so a processor that blocks
                 // before awaiting holds up the loop as well.
-                var tasks = ProcessItemAsync(branch, result, semaphore, cancellationToken);
+                var itemTask = ProcessItemAsync(branch, result, semaphore, cancellationToken);
 
                 if (!_continueOnError)
                 {
                     // When stopping on error, each item is awaited in turn, so any exception it
                     // rethrows reaches the outer catch and ends the loop.
-                    await tasks.ConfigureAwait(false);
+                    await itemTask.ConfigureAwait(false);
                 }
                 else
                 {
                     // fire-and-forget task but guard against unobserved exceptions
-                    _ = tasks.ContinueWith(
+                    _ = itemTask.ContinueWith(
                         t =>
                         {
                             if (t.Exception != null && _logger != null)

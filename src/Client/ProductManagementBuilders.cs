@@ -978,10 +978,10 @@ namespace BridaRio.Client
             {
                 throw;
             }
-            catch (Exception producerEx)
+            catch (Exception ex)
             {
-                _logger?.LogError("Failed to retrieve products from service", producerEx);
-                throw new InvalidOperationException("Product streaming operation failed during service call", producerEx);
+                _logger?.LogError("Failed to retrieve products from service", ex);
+                throw new InvalidOperationException("Product streaming operation failed during service call", ex);
             }
 
             if (enumerable == null)
