@@ -70,7 +70,7 @@ internal  sealed class HealthMonitor(ICalrezoLogger? logger) : IHealthMonitor
                 if (metrics.TotalRequests == 0)
                     continue;
 
-                var avgDuration = (double)metrics.TotalDuration.TotalMilliseconds / metrics.TotalRequests;
+                var avgDuration = metrics.TotalDuration.TotalMilliseconds / metrics.TotalRequests;
                 // For example, 10 requests with 2 failures gives 80.0%.
                 var successRate = (double)(metrics.TotalRequests - metrics.FailedRequests)
                     / metrics.TotalRequests * 100;
