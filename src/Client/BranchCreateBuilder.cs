@@ -403,8 +403,7 @@ namespace BridaRio.Client
                 ValidateRequest();
 
                 // Determine if we should use multipart
-                var usingMultipart = _useMultipart;
-                var uploadMethod = usingMultipart ? "multipart" : "JSON";
+                var uploadMethod = _useMultipart ? "multipart" : "JSON";
 
                 Logger?.LogDebug("Starting branch creation {0} for {1} using {2} method",
                     operationId, _ivId, uploadMethod);
