@@ -267,7 +267,7 @@ namespace BridaRio.Client
                 tasks.Add(LoadImageFileAsync(bannerImagePath!, "banner"));
 
             if (photoPaths.Length > 0)
-                tasks.AddRange(photoPaths.Select((t, i) => LoadImageFileAsync(t, $"photo_{i}")));
+                tasks.AddRange(photoPaths.Select((path, i) => LoadImageFileAsync(path, $"photo_{i}")));
 
             Tuple<string, FileUpload>[] results;
             try

@@ -23,9 +23,9 @@ internal  sealed class SnakeCaseContractResolver : DefaultContractResolver
         if (property.Writable || member is not PropertyInfo info)
             return property;
 
-        const BindingFlags fields = BindingFlags.Instance | BindingFlags.NonPublic;
-        var field = info.DeclaringType!.GetField($"<{info.Name}>k__BackingField", fields)
-            ?? info.DeclaringType.GetField("_" + char.ToLowerInvariant(info.Name[0]) + info.Name.Substring(1), fields);
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        var field = info.DeclaringType!.GetField($"<{info.Name}>k__BackingField", flags)
+            ?? info.DeclaringType.GetField("_" + char.ToLowerInvariant(info.Name[0]) + info.Name.Substring(1), flags);
         if (info.GetSetMethod(true) != null)
             property.Writable = true;
         else if (field != null)
