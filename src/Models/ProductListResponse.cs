@@ -124,10 +124,10 @@ namespace BridaRio.Models
             
             // HasNext is true while earlier pages plus this one cover fewer items than the total.
             // Page 2, limit 50, total 120 gives 100 < 120, so true; with total 100 it is false.
-            var hasNext = (Page * Limit) < TotalCount;
-            if (HasNext != hasNext)
+            var expectedHasNext = (Page * Limit) < TotalCount;
+            if (HasNext != expectedHasNext)
             {
-                yield return new ValidationResult($"HasNext value ({HasNext}) is inconsistent with pagination data (should be {hasNext})", 
+                yield return new ValidationResult($"HasNext value ({HasNext}) is inconsistent with pagination data (should be {expectedHasNext})", 
                     new[] { nameof(HasNext) });
             }
             
