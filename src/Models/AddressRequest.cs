@@ -91,12 +91,12 @@ namespace BridaRio.Models
         /// Whether this address is the default.
         public bool IsDefault { get; set; }
 
-        /// Initializes a new instance of the  class.
+        /// Initializes a new instance of <see cref="AddressRequest"/>.
         public AddressRequest()
         {
         }
 
-        /// Initializes a new instance of the  class with required fields.
+        /// Initializes a new instance of <see cref="AddressRequest"/> with required fields.
         /// Address label/type.
         /// Street address line 1.
         /// City name.

@@ -27,7 +27,7 @@ namespace BridaRio.Models
         /// Whether this address is the default address for the customer.
         public bool IsDefault { get; set; }
 
-        /// Initializes a new instance of  with default values.
+        /// Initializes a new instance of <see cref="CustomerAddressRequest"/> with default values.
         /// This constructor sets:
         /// - AddressLine2: empty string (optional field)
         /// - State: empty string (optional field)
@@ -39,7 +39,7 @@ namespace BridaRio.Models
             State = string.Empty;
         }
 
-        /// Initializes a new instance of  with required fields set.
+        /// Initializes a new instance of <see cref="CustomerAddressRequest"/> with required fields set.
         /// Address label/type. Must not be null.
         /// Street address line 1. Must not be null.
         /// City name. Must not be null.

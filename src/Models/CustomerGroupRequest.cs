@@ -11,7 +11,7 @@ namespace BridaRio.Models
         /// Group description (optional). Empty string when not provided.
         public string Description { get; set; }
 
-        /// Initializes a new instance of  with default values.
+        /// Initializes a new instance of <see cref="CustomerGroupRequest"/> with default values.
         /// This constructor sets:
         /// - Description: empty string (optional field)
         /// Required field (Name) must be set after construction.
@@ -21,7 +21,7 @@ namespace BridaRio.Models
             Description = string.Empty;
         }
 
-        /// Initializes a new instance of  with required fields set.
+        /// Initializes a new instance of <see cref="CustomerGroupRequest"/> with required fields set.
         /// Group name. Must not be null.
         public CustomerGroupRequest(string name)
         {

@@ -46,7 +46,7 @@ namespace BridaRio.Models
         [JsonProperty("group_ids")]
         public List<string> GroupIds { get; set; }
 
-        /// Initializes a new instance of  with default values.
+        /// Initializes a new instance of <see cref="CustomerRequest"/> with default values.
         /// This constructor sets the properties to their default values:
         /// - Email: empty string
         /// - Phone: empty string
@@ -71,7 +71,7 @@ namespace BridaRio.Models
             GroupIds = new List<string>();
         }
 
-        /// Initializes a new instance of  with required fields set.
+        /// Initializes a new instance of <see cref="CustomerRequest"/> with required fields set.
         /// Customer first name. Must not be null.
         /// Customer last name. Must not be null.
         public CustomerRequest(string firstName, string lastName)

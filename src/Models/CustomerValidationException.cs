@@ -16,7 +16,7 @@ namespace BridaRio.Models
         /// Gets the list of validation errors.
         public IReadOnlyList<string> Errors => _errors;
 
-        /// Initializes a new instance of the  class.
+        /// Initializes a new instance of <see cref="CustomerValidationException"/>.
         /// Validation error message.
         /// List of validation errors.
         public CustomerValidationException(string message, IEnumerable<string> errors = null)
@@ -26,7 +26,7 @@ namespace BridaRio.Models
             _errors = errors != null ? errors.ToList() : new List<string>();
         }
 
-        /// Initializes a new instance of the  class.
+        /// Initializes a new instance of <see cref="CustomerValidationException"/>.
         /// Validation error message.
         public CustomerValidationException(string message)
             : base(message)
