@@ -99,8 +99,7 @@ namespace BridaRio.Services
                 // The create response supplies only the new IV ID, so the full product is read
                 // back. A failure in this read lands in the catch below and is counted as a
                 // failure, even though RecordSuccess has already been called for the create.
-                var fetchedProduct = await GetByIvIdAsync(response.Data.IvId, cancellationToken).ConfigureAwait(false);
-                return fetchedProduct;
+                return await GetByIvIdAsync(response.Data.IvId, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -190,8 +189,7 @@ namespace BridaRio.Services
                 _logger?.LogInformation("Product updated with IV ID: {IvId}", ivId);
 
                 // Return the updated product
-                var updatedProduct = await GetByIvIdAsync(ivId, cancellationToken).ConfigureAwait(false);
-                return updatedProduct;
+                return await GetByIvIdAsync(ivId, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
