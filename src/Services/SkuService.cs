@@ -246,8 +246,8 @@ namespace BridaRio.Services
             {
                 var stopwatch = Stopwatch.StartNew();
 
-                var queryParams = BuildQueryString(request);
-                var httpRequest = _client.CreateRequest(HttpMethod.Get, $"/api/v1/skus{queryParams}");
+                var queryString = BuildQueryString(request);
+                var httpRequest = _client.CreateRequest(HttpMethod.Get, $"/api/v1/skus{queryString}");
 
                 var result = await ExecuteWithResilienceAsync(
                     () => _client.ExecuteRequestAsync<SkuListResponse>(httpRequest, cancellationToken),
