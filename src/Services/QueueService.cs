@@ -18,7 +18,7 @@ namespace BridaRio.Services
         /// </summary>
         private readonly Client.BaseCalrezoClient _client;
 
-        /// Initializes a new instance of the  class
+        /// Initializes a new instance of the <see cref="QueueService"/> class
         /// The base CALREZO client
         /// One or more parameters are null
         public QueueService(Client.BaseCalrezoClient client)
