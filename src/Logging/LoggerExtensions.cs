@@ -231,7 +231,7 @@ internal static class MessageTemplateFormatter
     /// limit, so the table should not need to grow before it is cleared.
     /// </summary>
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, CompiledTemplate> TemplateCache 
-        = new(System.Environment.ProcessorCount, 1024);
+        = new(System.Environment.ProcessorCount, MaxCachedTemplates);
     private const int MaxCachedTemplates = 1024;
 
     public static string Format(string messageTemplate, object[] args)
