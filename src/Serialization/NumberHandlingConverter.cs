@@ -34,22 +34,22 @@ namespace BridaRio.Serialization
         /// <inheritdoc />
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Despite the name, this holds the underlying non-nullable type; when it differs from
-            // objectType, the target is nullable.
-            var isNullable = Nullable.GetUnderlyingType(objectType) ?? objectType;
+            // The underlying non-nullable type; when it differs from objectType, the target is
+            // nullable.
+            var underlyingType = Nullable.GetUnderlyingType(objectType) ?? objectType;
 
             // Handle null tokens
             if (reader.TokenType == JsonToken.Null)
             {
-                if (isNullable != objectType)
+                if (underlyingType != objectType)
                     return null;
                 // Null for a non-nullable target throws rather than becoming 0.
-                throw new JsonSerializationException($"Cannot read null as {isNullable.Name} at {reader.Path}");
+                throw new JsonSerializationException($"Cannot read null as {underlyingType.Name} at {reader.Path}");
             }
 
             // Handle numeric tokens
             if (reader.TokenType == JsonToken.Integer || reader.TokenType == JsonToken.Float)
-                return Convert.ChangeType(reader.Value, isNullable, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(reader.Value, underlyingType, CultureInfo.InvariantCulture);
 
             // Booleans, objects, arrays and other tokens are rejected rather than coerced.
             if (reader.TokenType != JsonToken.String)
@@ -61,37 +61,37 @@ namespace BridaRio.Serialization
 
             // Handle empty string
             if (string.IsNullOrWhiteSpace(str))
-                return isNullable != objectType ? null : Activator.CreateInstance(objectType);
+                return underlyingType != objectType ? null : Activator.CreateInstance(objectType);
 
             // Handle special floating-point values (NaN, Infinity)
             if (str.Equals("NaN", StringComparison.OrdinalIgnoreCase))
-                return Convert.ChangeType(double.NaN, isNullable, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(double.NaN, underlyingType, CultureInfo.InvariantCulture);
 
             // Converting NaN or Infinity to decimal throws OverflowException, so these strings
             // succeed only for double and float targets.
             if (str.Equals("Infinity", StringComparison.OrdinalIgnoreCase))
-                return Convert.ChangeType(double.PositiveInfinity, isNullable, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(double.PositiveInfinity, underlyingType, CultureInfo.InvariantCulture);
 
             // Matching ignores case, so "-infinity" is accepted as well.
             if (str.Equals("-Infinity", StringComparison.OrdinalIgnoreCase))
-                return Convert.ChangeType(double.NegativeInfinity, isNullable, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(double.NegativeInfinity, underlyingType, CultureInfo.InvariantCulture);
 
             // Handle decimal parsing with precision preservation
-            if (isNullable == typeof(decimal) && decimal.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var decimalResult))
+            if (underlyingType == typeof(decimal) && decimal.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var decimalResult))
                 return decimalResult;
 
             // Handle double parsing with high precision
-            if (isNullable == typeof(double) && double.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var doubleResult))
+            if (underlyingType == typeof(double) && double.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var doubleResult))
                 return doubleResult;
 
             // Handle float parsing
-            if (isNullable == typeof(float) && float.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var floatResult))
+            if (underlyingType == typeof(float) && float.TryParse(str, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out var floatResult))
                 return floatResult;
 
             // Text that does not parse for the requested type ends here; NumberStyles.Any also
             // accepts currency symbols, thousands separators and parentheses, for example
             // "(1,234.50)" gives -1234.50.
-            throw new JsonSerializationException($"Invalid {isNullable.Name} at {reader.Path}");
+            throw new JsonSerializationException($"Invalid {underlyingType.Name} at {reader.Path}");
         }
 
         /// <inheritdoc />
