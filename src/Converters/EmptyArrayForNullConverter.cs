@@ -311,8 +311,8 @@ namespace BridaRio.Converters
             var elementType = GetElementType(objectType);
             // Elements are collected into List<T> first because the final length and target type
             // are known only after reading.
-            var list = typeof(List<>).MakeGenericType(elementType);
-            var newList = Activator.CreateInstance(list) as IList;
+            var listType = typeof(List<>).MakeGenericType(elementType);
+            var newList = Activator.CreateInstance(listType) as IList;
 
             // Read array elements
             while (reader.Read())
@@ -339,7 +339,7 @@ namespace BridaRio.Converters
 
             // Covers List<T> itself and the interfaces it implements, such as IEnumerable<T> or
             // IReadOnlyList<T>.
-            if (objectType == list || objectType.IsAssignableFrom(list))
+            if (objectType == listType || objectType.IsAssignableFrom(listType))
             {
                 return newList;
             }
