@@ -331,8 +331,7 @@ namespace BridaRio.Converters
             // Convert to target type if needed
             if (objectType.IsArray && newList != null)
             {
-                var arrayLength = newList.Count;
-                var array = Array.CreateInstance(elementType, arrayLength);
+                var array = Array.CreateInstance(elementType, newList.Count);
                 newList.CopyTo(array, 0);
                 return array;
             }
