@@ -32,16 +32,16 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// Single-byte form, used when one flag covers the whole type.
         /// </summary>
-        public NullableAttribute(byte a)
+        public NullableAttribute(byte value)
         {
-            NullableFlags = new byte[] { a };
+            NullableFlags = new byte[] { value };
         }
         /// <summary>
         /// The array is stored as passed in, without a copy.
         /// </summary>
-        public NullableAttribute(byte[] a)
+        public NullableAttribute(byte[] value)
         {
-            NullableFlags = a;
+            NullableFlags = value;
         }
     }
 }
